@@ -1,0 +1,24 @@
+using UnityEngine;
+using System.Linq;
+
+public class MovingAverage
+{
+	float[] queue;
+	int headIndex = 0;
+
+	public MovingAverage(int size)
+	{
+		queue = new float[size];
+	}
+
+	public void AddValue(float value)
+	{
+		queue[headIndex] = value;
+		headIndex = (headIndex + 1) % queue.Length ;
+	}
+
+	public float GetAverage()
+	{
+		return queue.Average();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class EndOfDemoController : MonoBehaviour {
+    public void GoBackToHome() {
+        Application.LoadLevel("demo-menu");
+    }
+}

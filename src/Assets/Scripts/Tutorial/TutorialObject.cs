@@ -1,0 +1,5 @@
+using UnityEngine;
+
+public class TutorialObject : MonoBehaviour {
+	public Block AttachedBlock { protected get; set; }
+}
