@@ -655,7 +655,7 @@ public class GridManager : MonoBehaviour
     private void RecursiveActionExecution(Action action)
     {
         if (action.IsUndoable) {
-            if (action.Type == ActionType.MOVE) {
+            if (action.Type == Action.ActionType.MOVE) {
                 if (action.MoveDirection != Direction.None) {
                     isMoveUndoable = true;
                 }

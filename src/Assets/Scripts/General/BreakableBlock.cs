@@ -24,6 +24,14 @@ public class BreakableBlock : Block {
 			return Action.CreateSimpleAction(Action.ActionType.DEATH, this);
 		}
 	}
+	public override void DoAction(Action action) {
+		if(action.Type == Action.ActionType.LOSE_HEALTH) {
+			Health--;
+		} else {
+			base.DoAction(action);
+		}
+	}
+
 	void OnGUI() {
 		if(Alive) {
 			GUI.color = Color.blue;

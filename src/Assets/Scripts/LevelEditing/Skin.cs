@@ -1,0 +1,5 @@
+public enum Skin
+{
+    NORMAL,
+    BUNNY
+}
