@@ -199,12 +199,12 @@ namespace DustBunnySweep
             return Camera.main.WorldToScreenPoint(grid.TilePositionToWorldPosition(x, y));
         }
 
-        /// <summary>A finger down on the tile, moved half a tile the given way, and lifted.</summary>
+        /// <summary>A finger down on the tile, moved 0.4 of a tile the given way, and lifted.</summary>
         public void Swipe(int x, int y, Direction direction)
         {
             Vector2 start = TileToScreen(x, y);
             Vector2 tile = (Vector2)Camera.main.WorldToScreenPoint(Grid().TilePositionToWorldPosition(x + 1, y)) - start;
-            Vector2 end = start + direction.UnitVector * (tile.x * 0.5f);
+            Vector2 end = start + direction.UnitVector * (tile.x * 0.4f);
             Host.SetMouse(start, true);
             Host.Step();
             Host.SetMouse(end, true);

@@ -426,7 +426,7 @@ namespace DustBunnySweep
             finish.TextNoMoreAds = Build.Text("TextNoMoreAds", unlockRow, -300f, 50f);
             finish.TextAndSweetBonuses = Build.Text("TextAndSweetBonuses", unlockRow, -300f, -50f);
             finish.BuyButton = Build.Button("BuyButton", unlockRow, 300f, 0f, finish.BuyClicked, "");
-            finish.TextBuyButton = finish.BuyButton.GetComponentInChildren<Text>();
+            finish.TextBuyButton = finish.BuyButton.GetComponentInChildren<Text>(true);
             return finish;
         }
 

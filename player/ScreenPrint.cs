@@ -7,7 +7,7 @@ using UnityEngine.UI;
 namespace DustBunnySweep
 {
     /// <summary>
-    /// The screen as text: the scene, the grid (one char a tile: the top live block's level char, '.'
+    /// The screen as text: the scene, the grid (one char a tile: the top live, shown block's level char, '.'
     /// when empty), the dust left, the pages, popups, texts and buttons a player would see, the
     /// IMGUI texts, and the log lines since the last print.
     /// </summary>
@@ -46,7 +46,7 @@ namespace DustBunnySweep
         {
             List<string> lines = new List<string> { "scene: " + Host.SceneName };
             GridManager grid = Object.FindObjectOfType<GridManager>();
-            if (grid != null && grid.snapshotStack != null)
+            if (grid != null && grid.snapshotStack != null && grid.GetAllSerializableBlocks().Any(b => b.renderer.enabled))
             {
                 lines.Add("grid:");
                 for (int y = grid.GridHeight - 1; y >= 0; y--)
@@ -54,7 +54,7 @@ namespace DustBunnySweep
                     StringBuilder row = new StringBuilder("  ");
                     for (int x = 0; x < grid.GridWidth; x++)
                     {
-                        Block top = grid.GetBlockListCopyAt(x, y).Where(b => b.Alive)
+                        Block top = grid.GetBlockListCopyAt(x, y).Where(b => b.Alive && b.renderer.enabled)
                             .OrderByDescending(b => b.renderer.sortingLayerID).ThenByDescending(b => b.renderer.sortingOrder).FirstOrDefault();
                         row.Append(top == null ? '.' : top.LevelChar[0]);
                     }

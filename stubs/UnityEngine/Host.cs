@@ -314,7 +314,7 @@ namespace UnityEngine
 
         internal static void DestroyAtEndOfFrame(Object obj)
         {
-            if (!Object.IsNull(obj) && !destroyQueue.Contains(obj))
+            if (!Object.IsNull(obj) && !destroyQueue.Any(queued => ReferenceEquals(queued, obj)))
             {
                 destroyQueue.Add(obj);
             }
@@ -349,7 +349,7 @@ namespace UnityEngine
             if (single != null)
             {
                 DestroyComponent(single);
-                single.gameObject.components.Remove(single);
+                single.gameObject.components.RemoveAll(c => ReferenceEquals(c, single));
                 return;
             }
             obj.destroyed = true;
@@ -493,7 +493,7 @@ namespace UnityEngine
                 return CloneAsset(original);
             }
 
-            Dictionary<Object, Object> map = new Dictionary<Object, Object>();
+            Dictionary<Object, Object> map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             bool wasBuilding = building;
             building = true;
             GameObject clone;
@@ -521,7 +521,8 @@ namespace UnityEngine
             if (!building)
             {
                 List<Component> toWake = pendingAwake.Where(c => c.gameObject.transform.root == clone.transform).ToList();
-                pendingAwake.RemoveAll(toWake.Contains);
+                HashSet<Component> woken = new HashSet<Component>(toWake, ReferenceEqualityComparer.Instance);
+                pendingAwake.RemoveAll(woken.Contains);
                 foreach (Component component in toWake)
                 {
                     if (!component.destroyed && component.gameObject.activeInHierarchy)
@@ -566,7 +567,7 @@ namespace UnityEngine
         private static Object CloneAsset(Object original)
         {
             Object copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            CopySerializedFields(original, copy, new Dictionary<Object, Object>());
+            CopySerializedFields(original, copy, new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance));
             copy.name = original.name + "(Clone)";
             return copy;
         }

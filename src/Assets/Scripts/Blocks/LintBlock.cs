@@ -36,6 +36,11 @@ public class LintBlock : MovableBlock
         return moveAction;
     }
 
+    public override bool CanDrag()
+    {
+        return false;
+    }
+
     /// <summary>
     /// Dust only goes into a pit when it is pushed there; the pit then takes it.
     /// </summary>
