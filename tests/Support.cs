@@ -49,6 +49,38 @@ namespace Tests
             return UnityEngine.Object.FindObjectOfType<GridManager>();
         }
 
+        /// <summary>
+        /// Starts a test level, "Group/name" (tests/Levels/Group/name.txt, the group listed in its own
+        /// level_order), in the main scene as if it were the first pack's level of that index.
+        /// </summary>
+        public static GridManager StartTestLevel(string path)
+        {
+            string group = Path.GetDirectoryName(path);
+            string order = Path.Combine(Host.ResourcesPath, "Levels", "Tests", group, "level_order.txt");
+            Globals.SetCurrentLevelIndex(0, Array.IndexOf(File.ReadAllLines(order), Path.GetFileName(path)));
+            typeof(Globals).GetProperty(nameof(Globals.CurrentLevelPackFolder)).SetValue(null, "Tests/" + group);
+            Start(Globals.Scenes.MainGame);
+            return UnityEngine.Object.FindObjectOfType<GridManager>();
+        }
+
+        /// <summary>Runs the player's commands, one after the other; returns the last reply.</summary>
+        public static string Play(params string[] commands)
+        {
+            string reply = null;
+            foreach (string command in commands)
+            {
+                reply = game.Command(command);
+            }
+            return reply;
+        }
+
+        /// <summary>The grid as the screen print shows it, top row first, rows joined by '|'.</summary>
+        public static string Board()
+        {
+            string screen = game.Screen.Current();
+            return string.Join("|", screen.Split('\n').Where(line => line.StartsWith("  ")).Select(line => line.Trim()));
+        }
+
         public static Game Game { get { return game; } }
 
         public static List<LogEntry> LogSinceStart { get { return Host.Log.Skip(logMark).ToList(); } }
