@@ -216,7 +216,10 @@ namespace DustBunnySweep
             foreach (string folder in Globals.LevelFolders)
             {
                 string name = folder.Substring(folder.LastIndexOf('/') + 1) + "Theme";
-                themes[folder] = Build.Art(Host.Prefab(() => Build.Object(name)).AddComponent<LevelTheme>());
+                LevelTheme theme = Host.Prefab(() => Build.Object(name)).AddComponent<LevelTheme>();
+                theme.OutsideColor = Build.Sprite(name + "Outside");
+                theme.FloorTexture = Build.Texture(name + "Floor");
+                themes[folder] = theme;
             }
 
             BuildTutorialPrefabs();

@@ -51,13 +51,14 @@ namespace Tests
 
         /// <summary>
         /// Starts a test level, "Group/name" (tests/Levels/Group/name.txt, the group listed in its own
-        /// level_order), in the main scene as if it were the first pack's level of that index.
+        /// level_order), in the main scene as if it were that pack's level of that index (by default
+        /// the first pack's, at the level's place in the group).
         /// </summary>
-        public static GridManager StartTestLevel(string path)
+        public static GridManager StartTestLevel(string path, int pack = 0, int? index = null)
         {
             string group = Path.GetDirectoryName(path);
             string order = Path.Combine(Host.ResourcesPath, "Levels", "Tests", group, "level_order.txt");
-            Globals.SetCurrentLevelIndex(0, Array.IndexOf(File.ReadAllLines(order), Path.GetFileName(path)));
+            Globals.SetCurrentLevelIndex(pack, index ?? Array.IndexOf(File.ReadAllLines(order), Path.GetFileName(path)));
             typeof(Globals).GetProperty(nameof(Globals.CurrentLevelPackFolder)).SetValue(null, "Tests/" + group);
             Start(Globals.Scenes.MainGame);
             return UnityEngine.Object.FindObjectOfType<GridManager>();

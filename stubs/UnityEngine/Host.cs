@@ -64,6 +64,7 @@ namespace UnityEngine
             }
             GUI.ResetState();
             SceneName = sceneName;
+            pendingScene = null;
             building = true;
             try
             {

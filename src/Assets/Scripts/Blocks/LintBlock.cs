@@ -6,6 +6,8 @@ using UnityEngine;
 /// </summary>
 public class LintBlock : MovableBlock
 {
+    private const int SweepPriority = 10;
+
     public int Count
     {
         get
@@ -19,7 +21,8 @@ public class LintBlock : MovableBlock
     {
         if (Alive && IsOnRug())
         {
-            return Action.CreateSimpleAction(Action.ActionType.DEATH, this);
+            // like a fall into a pit, going under the rug beats a push or a magnet's pull.
+            return new Action(this, Action.ActionType.DEATH, SweepPriority);
         }
         return base.GeneralContract();
     }
