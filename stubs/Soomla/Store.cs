@@ -19,8 +19,24 @@ namespace Soomla.Store
 
     public static class StoreInventory
     {
-        /// <summary>Set by tests only: purchases succeed and bought items are owned.</summary>
-        public static bool TestAnswerPaid;
+        private static bool testAnswerPaid;
+
+        /// <summary>
+        /// Set by tests only: purchases succeed and bought items are owned. Turning it off forgets what
+        /// was bought, so each test that turns it on starts owning nothing.
+        /// </summary>
+        public static bool TestAnswerPaid
+        {
+            get { return testAnswerPaid; }
+            set
+            {
+                testAnswerPaid = value;
+                if (!value)
+                {
+                    balances.Clear();
+                }
+            }
+        }
 
         private static readonly Dictionary<string, int> balances = new Dictionary<string, int>();
 
