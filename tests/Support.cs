@@ -28,6 +28,7 @@ namespace Tests
                 Scenes.RegisterAll();
             }
             Soomla.Store.StoreInventory.TestAnswerPaid = false;
+            Host.QuitRequested = false;
             Social.RefuseSignIn = false;
             Utilities.AndroidButtonsEnabled = true;
             Time.timeScale = 1f;

@@ -23,7 +23,7 @@ namespace UnityEngine
         private static string pendingScene;
 
         public static string SceneName { get; private set; }
-        public static bool QuitRequested { get; internal set; }
+        public static bool QuitRequested { get; set; }
 
         internal static bool CreatingAssets { get { return assetDepth > 0; } }
 
