@@ -1,7 +1,8 @@
 // Stand-in for Unity's immediate-mode GUI (GUI, GUIStyle, GUIContent, GUIUtility, GUISkin, Event).
 // OnGUI runs once a frame. GUI.Button and GUI.SelectionGrid answer a click that the input put inside
 // their rect this frame (the mouse going up there, in GUI coordinates: origin top left); labels,
-// boxes, buttons and text areas record their text in Host.GuiTexts for the host's screen print.
+// boxes, buttons and text areas record their text in Host.GuiTexts for the host's screen print;
+// drawn textures and box backgrounds are kept in Host.GuiTextures (nothing is drawn).
 using System.Collections.Generic;
 using System.Linq;
 
@@ -11,6 +12,16 @@ namespace UnityEngine
     {
         /// <summary>The texts the IMGUI code drew during the last frame.</summary>
         public static readonly List<string> GuiTexts = new List<string>();
+
+        /// <summary>The textures the IMGUI code drew during the last frame, with their rects and GUI.color.</summary>
+        public static readonly List<GuiTexture> GuiTextures = new List<GuiTexture>();
+    }
+
+    public struct GuiTexture
+    {
+        public Rect Rect;
+        public Texture Texture;
+        public Color Color;
     }
 
     public enum EventType
@@ -141,6 +152,15 @@ namespace UnityEngine
             GUIUtility.nextControlId = 0;
             scrollViews.Clear();
             Host.GuiTexts.Clear();
+            Host.GuiTextures.Clear();
+        }
+
+        private static void RecordTexture(Rect position, Texture texture)
+        {
+            if (texture != null)
+            {
+                Host.GuiTextures.Add(new GuiTexture { Rect = position, Texture = texture, Color = color });
+            }
         }
 
         private static void Record(string text)
@@ -176,7 +196,11 @@ namespace UnityEngine
         public static void Label(Rect position, string text, GUIStyle style) { Record(text); }
 
         public static void Box(Rect position, string text) { Record(text); }
-        public static void Box(Rect position, string text, GUIStyle style) { Record(text); }
+        public static void Box(Rect position, string text, GUIStyle style)
+        {
+            RecordTexture(position, style.normal.background);
+            Record(text);
+        }
 
         public static string TextArea(Rect position, string text)
         {
@@ -184,9 +208,7 @@ namespace UnityEngine
             return text;
         }
 
-        public static void DrawTexture(Rect position, Texture image)
-        {
-        }
+        public static void DrawTexture(Rect position, Texture image) { RecordTexture(position, image); }
 
         public static bool Button(Rect position, string text) { return Button(position, new GUIContent(text), skin.button); }
         public static bool Button(Rect position, string text, GUIStyle style) { return Button(position, new GUIContent(text), style); }
