@@ -46,12 +46,12 @@ namespace Tests
             TestGame.Game.Settle();
         }
 
-        private static bool Shows(string line)
+        internal static bool Shows(string line)
         {
             return TestGame.Game.Screen.Current().Split('\n').Any(l => l.Contains(line));
         }
 
-        private static bool Answers(string button)
+        internal static bool Answers(string button)
         {
             return TestGame.Game.Screen.Current().Split('\n').Any(l => l.StartsWith("button ") && l.Contains(button) && !l.EndsWith("(off)"));
         }
