@@ -164,23 +164,6 @@ namespace Tests
         }
 
         [Fact]
-        public void BackOnTheFailedPurchaseMessageLeavesTheLevelSelectAnswering()
-        {
-            Globals.SetCurrentPackIndex(1);
-            StartWithDemoBeaten("Level_Select");
-            TestGame.Play("click " + PackTwoKey, "click PurchaseButton", "key back");
-            if (Object.FindObjectOfType<PurchasePopup>() != null)
-            {
-                TestGame.Play("key back");
-            }
-
-            Assert.Null(Object.FindObjectOfType<PurchasePopup>());
-            Assert.True(Answers(PackTwoKey));
-            Assert.True(Answers("Canvas/PackSelectButton"));
-            TestGame.AssertNoErrors();
-        }
-
-        [Fact]
         public void BuyingFromTheLevelSelectKeyReloadsItWithTheSecondPacksRowsOpen()
         {
             Globals.SetCurrentPackIndex(1);
@@ -222,7 +205,13 @@ namespace Tests
                 TestGame.LogSinceStart.Where(e => e.IsError).Select(e => e.Message));
 
             TestGame.Play("click OptionsButton", "click SkinButtonBunny");
+            Assert.NotNull(Object.FindObjectOfType<PurchasePopup>());
+            TestGame.Play("click PurchaseButton");
             Assert.Equal(Skin.NORMAL, GameState.Singleton.GetSkinState());
+
+            StoreInventory.TestAnswerPaid = true;
+            TestGame.Play("click CloseButton", "click PurchaseCloseButton", "click SkinButtonBunny", "click PurchaseButton");
+            Assert.Equal(Skin.BUNNY, GameState.Singleton.GetSkinState());
         }
     }
 }

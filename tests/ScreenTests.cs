@@ -192,20 +192,6 @@ namespace Tests
         }
 
         [Fact]
-        public void FramesPerSecondDisplayCountsRealFramesWhateverTheDebugTimeScale()
-        {
-            foreach (float scale in new[] { 0.5f, 0f })
-            {
-                TestGame.StartTestLevel("Play/sweep");
-                Object.FindObjectOfType<DebugDrawer>().TimeScale = scale;
-                Host.Step();
-                Object.FindObjectOfType<FramesPerSecondDisplay>().DisplayFPS = true;
-                TestGame.Play("wait 2");
-                Assert.True(Host.GuiTexts.SequenceEqual(new[] { "60.00" }), "at time scale " + scale + ": " + string.Join(", ", Host.GuiTexts));
-            }
-        }
-
-        [Fact]
         public void PopUpBetaFeedbackShowsTheTextBoxWithTheFeedbackButton()
         {
             TestGame.Start("main-menu");

@@ -114,9 +114,13 @@ public class OptionsMenuControllerMainMenu : OptionsMenuController
     {
         if (bunny)
         {
-            if (GameState.Singleton.IsSkinUnlocked())
+            if (GameState.Singleton.IsSkinUnlocked() && IAPManager.Singleton.DoWeOwnPatronPack())
             {
                 SetBunnySkin();
+            }
+            else if (GameState.Singleton.IsSkinUnlocked())
+            {
+                PurchasePopup.PopUpPurchase(OnBuyPatronPackSuccess, MainMenu.OpenPopupEvent, MainMenu.ClosePopupEvent);
             }
             else
             {
