@@ -149,7 +149,10 @@ namespace DustBunnySweep
 
         private static bool AnyBlockMoving()
         {
-            return UnityEngine.Object.FindObjectsOfType<MovableBlock>().Any(b => b.Alive && (b.IsMoving || b.IsMovingBetweenTiles));
+            GridManager grid = UnityEngine.Object.FindObjectOfType<GridManager>();
+            float tile = grid == null ? 0f : grid.BlockLength * 0.999f;
+            // a block spinning into a pit shrinks until it is gone
+            return UnityEngine.Object.FindObjectsOfType<MovableBlock>().Any(b => b.Alive && (b.IsMoving || b.IsMovingBetweenTiles || Mathf.Abs(b.transform.localScale.y) < tile));
         }
 
         private static float Number(string[] words, int index)

@@ -139,6 +139,8 @@ namespace DustBunnySweep
                 {
                     c.AddBool("Collides", true, "ToggleUp");
                     c.AddBool("Collides", false, "ToggleDown");
+                    c.AddEvent("ToggleUp", "SwitchToSolidLayer");
+                    c.AddEvent("ToggleDown", "SwitchToFloorLayer");
                 });
             }
 

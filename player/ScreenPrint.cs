@@ -46,7 +46,7 @@ namespace DustBunnySweep
         {
             List<string> lines = new List<string> { "scene: " + Host.SceneName };
             GridManager grid = Object.FindObjectOfType<GridManager>();
-            if (grid != null && grid.snapshotStack != null && grid.GetAllSerializableBlocks().Any(b => b.renderer.enabled))
+            if (grid != null && grid.snapshotStack != null && Object.FindObjectsOfType<Block>().Any(b => b.renderer.enabled))
             {
                 lines.Add("grid:");
                 for (int y = grid.GridHeight - 1; y >= 0; y--)

@@ -219,6 +219,7 @@ namespace UnityEngine
         }
 
         internal readonly List<Transition> transitions = new List<Transition>();
+        internal readonly Dictionary<string, string> stateEvents = new Dictionary<string, string>();
 
         public string DefaultState = string.Empty;
 
@@ -230,6 +231,12 @@ namespace UnityEngine
         public void AddBool(string parameter, bool value, string toState)
         {
             transitions.Add(new Transition { Parameter = parameter, Value = value, ToState = toState });
+        }
+
+        /// <summary>An animation event: the state's clip calls that function on its object when it starts.</summary>
+        public void AddEvent(string state, string function)
+        {
+            stateEvents[state] = function;
         }
     }
 
@@ -294,6 +301,11 @@ namespace UnityEngine
         {
             state = stateName;
             stateTime = normalizedTime;
+            string function;
+            if (m_Controller != null && m_Controller.stateEvents.TryGetValue(stateName, out function))
+            {
+                Host.SendMessage(gameObject, function);
+            }
         }
 
         public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }

@@ -179,6 +179,15 @@ namespace UnityEngine
             return method;
         }
 
+        /// <summary>Calls the message on each behaviour of the object that has it (as an animation event does).</summary>
+        internal static void SendMessage(GameObject go, string message)
+        {
+            foreach (MonoBehaviour behaviour in go.GetComponents<MonoBehaviour>())
+            {
+                Send(behaviour, message);
+            }
+        }
+
         private static void Send(MonoBehaviour behaviour, string message)
         {
             MethodInfo method = FindMessage(behaviour.GetType(), message);
