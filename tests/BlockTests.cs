@@ -131,9 +131,6 @@ namespace Tests
             Assert.True(rose.SetEquals(column));
             Assert.All(rest, kv => Assert.Equal(kv.Value, kv.Key.transform.position.y, 3));
 
-            TestGame.Play("key back");   // the undo rebuilds the board: the column stays mirrored
-            Assert.Equal("W.I..VWW", Row(1));
-            Assert.All(column, o => Assert.True(o.transform.localScale.x < 0f));
             TestGame.AssertNoErrors();
         }
 

@@ -155,9 +155,9 @@ public class ToggleWallBlock : Block {
 
 	public void Toggle() {
 		AudioPlayer.PlaySoundPitchVariant(AudioPlayer.ToggleWall);
+		Switch(true);
 		foreach (ToggleWallBlock block in toggleWallGroup) {
 			block.Switch(false);
 		}
-		Switch(true);
 	}
 }
