@@ -62,6 +62,14 @@ namespace DustBunnySweep
                 }
                 lines.Add("dust left: " + grid.NumberOfDirtBlocksLeft);
             }
+            foreach (TutorialObject tutorial in Object.FindObjectsOfType<TutorialObject>())
+            {
+                SpriteRenderer sprite = tutorial.GetComponent<SpriteRenderer>();
+                if (sprite != null && sprite.enabled)
+                {
+                    lines.Add("tutorial: " + tutorial.GetType().Name);
+                }
+            }
             foreach (HorizontalScrollSnap snap in Object.FindObjectsOfType<HorizontalScrollSnap>())
             {
                 lines.Add("page: " + snap.CurrentPage);
