@@ -1,0 +1,343 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Soomla.Store;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>Issue 6: the main menu, the legal text, the social tab and the options.</summary>
+    public class MenuTests
+    {
+        private static bool Shows(string line) { return PurchaseTests.Shows(line); }
+
+        private static bool Answers(string button) { return PurchaseTests.Answers(button); }
+
+        private static int Page { get { return Object.FindObjectOfType<HorizontalScrollSnap>().CurrentPage; } }
+
+        /// <summary>The settings and progress as saved on the phone.</summary>
+        private static GameState Saved()
+        {
+            using (FileStream file = File.OpenRead(Path.Combine(Application.persistentDataPath, "data.xml")))
+            {
+                return (GameState)new XmlSerializer(typeof(GameState)).Deserialize(file);
+            }
+        }
+
+        /// <summary>Sets every level of a pack to that many bunnies and opens the main menu again.</summary>
+        private static void RestartWithPack(int pack, int bunnies, bool seenUnlocks = true)
+        {
+            GameState state = GameState.Singleton;
+            for (int level = 0; level < GameState.LevelsPerPack; level++)
+            {
+                state._DebugForceSetLevelProgress(pack, level, bunnies);
+            }
+            if (seenUnlocks)
+            {
+                state._seenUnlockSkin = true;
+                state._seenUnlocksWallpapers = 8;
+            }
+            state.Save();
+            Host.LoadScene("main-menu");
+            TestGame.Game.Settle();
+        }
+
+        [Fact]
+        public void SwipesMoveOnePageTheirWayWithThePageCirclesAndTheCreditsUnlockTheirAchievement()
+        {
+            TestGame.Start("main-menu");
+            Assert.Equal(3, Page);
+            Assert.True(Answers("HomePage/Layout/PlayButton"));
+
+            // a fast swipe moves one page however far it goes; a slow nudge falls back to the nearest page
+            TestGame.Play("drag 2500");
+            Assert.Equal(2, Page);
+            Assert.True(Shows("OptionsPage/OptionsMenu/OptionsBannerText: Options"));
+            TestGame.Play("drag 20");
+            Assert.Equal(2, Page);
+            Assert.False(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.LookAtCredits));
+
+            TestGame.Play("drag 800");
+            Assert.Equal(1, Page);
+            Assert.True(Shows("CreditsPage/CreditsBannerText: Credits"));
+            Assert.True(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.LookAtCredits));
+            Assert.Equal(new[] { true, false, false, false }, Enumerable.Range(1, 4).Select(i => TestGame.Find<Image>("PageCircle" + i).enabled));
+
+            // the first page is the end
+            TestGame.Play("drag 800");
+            Assert.Equal(1, Page);
+            TestGame.Play("drag -800", "drag -800", "drag -800");
+            Assert.Equal(4, Page);
+            Assert.Equal(new[] { false, false, false, true }, Enumerable.Range(1, 4).Select(i => TestGame.Find<Image>("PageCircle" + i).enabled));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void PlayGoesToThePacksOptionsAndTheMenuKeyToTheOptionsAndBackQuits()
+        {
+            TestGame.Start("main-menu");
+            TestGame.Play("click PlayButton");
+            Assert.Equal(4, Page);
+            Assert.True(Answers("PackSelect/Pack1Button"));
+
+            TestGame.Play("drag 800", "click OptionsButton");
+            Assert.Equal(2, Page);
+            TestGame.Play("drag -800", "key menu");
+            Assert.Equal(2, Page);
+            Assert.False(Host.QuitRequested);
+
+            TestGame.Play("key back");
+            Assert.True(Host.QuitRequested);
+            Host.QuitRequested = false;
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheDustCloudsCrossfadeEveryFiveSeconds()
+        {
+            TestGame.Start("main-menu");
+            Image cloud1 = TestGame.Find<Image>("DustCloud1");
+            Image cloud2 = TestGame.Find<Image>("DustCloud2");
+            float[] alphas = new float[20];
+            for (int i = 0; i < alphas.Length; i++)
+            {
+                Host.Wait(0.25f);
+                alphas[i] = cloud1.color.a;
+                Assert.Equal(1f, cloud1.color.a + cloud2.color.a, 3);
+            }
+            Assert.InRange(alphas.Min(), 0f, 0.05f);
+            Assert.InRange(alphas.Max(), 0.95f, 1f);
+            Host.Wait(5f);
+            Assert.Equal(alphas[alphas.Length - 1], cloud1.color.a, 2);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheLegalTextShowsTheWarningHoldsTheKeysAndItsCloseGivesTheButtonsBack()
+        {
+            TestGame.Start("main-menu");
+            TestGame.Play("click LegalButton");
+            Assert.True(Shows("popup: FBI Anti-Piracy Warning: Unauthorized / copying is punishable"));
+            Assert.True(TestGame.Find<Image>("FBIWarningImage").enabled);
+            Assert.True(Answers("TextBoxImage/CloseButton \"Close\""));
+            Assert.False(Answers("Layout/PlayButton"));
+            Assert.False(Answers("SocialTab/SocialButton"));
+
+            // the phone's keys reach only the text box: back closes it, neither quits nor opens the options
+            TestGame.Play("key menu", "key back");
+            Assert.False(Host.QuitRequested);
+            Assert.Equal(3, Page);
+            Assert.False(Shows("popup:"));
+
+            TestGame.Play("click LegalButton", "click CloseButton");
+            Assert.False(Shows("popup:"));
+            Assert.True(Answers("Layout/PlayButton"));
+            TestGame.Play("key menu");
+            Assert.Equal(2, Page);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheSocialTabOpensAndClosesItsLinksOpenTheirPagesAndItClosesWhenThePageIsLeft()
+        {
+            TestGame.Start("main-menu");
+            Assert.False(Shows("FacebookButton"));
+            TestGame.Play("click SocialButton");
+            Assert.True(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.OpenSocial));
+            Assert.True(Answers("SocialTab/FacebookButton"));
+            Assert.True(Answers("SocialTab/TwitterButton"));
+            Assert.True(Answers("SocialTab/SignInSocialButton"));
+
+            int opened = Host.OpenedUrls.Count;
+            TestGame.Play("click FacebookButton", "click TwitterButton");
+            Assert.Equal(new[] { "https://www.facebook.com/ExampleGamePage", "https://twitter.com/ExampleGamePage" }, Host.OpenedUrls.Skip(opened));
+
+            TestGame.Play("click SocialButton");
+            Assert.False(Shows("FacebookButton"));
+            TestGame.Play("click SocialButton", "drag 800", "drag -800");
+            Assert.Equal(3, Page);
+            Assert.False(Shows("FacebookButton"));
+            Assert.True(Answers("SocialTab/SocialButton"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void SignInSignsInThenShowsTheAchievementsAndARefusedSignInSaysSo()
+        {
+            TestGame.Start("main-menu");
+            // the player is signed out (a refused sign-in leaves nobody signed in)
+            Social.RefuseSignIn = true;
+            Social.localUser.Authenticate(success => { });
+            TestGame.Play("click SignInMenuButton");
+            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorGameCenterSignInFail)));
+            TestGame.Play("click CloseButton");
+
+            Social.RefuseSignIn = false;
+            TestGame.Play("click SocialButton", "click SignInSocialButton");
+            Assert.True(Social.localUser.authenticated);
+            Assert.False(Shows("popup:"));
+            Assert.DoesNotContain(TestGame.LogSinceStart, e => e.Message.StartsWith("Social: achievements UI"));
+
+            TestGame.Play("click SignInMenuButton");
+            Assert.Contains(TestGame.LogSinceStart, e => e.Message.StartsWith("Social: achievements UI"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheVolumeSlidersSetTheVolumesAtOnceShowMuteAtZeroAndAreSavedWhenTheOptionsAreLeft()
+        {
+            TestGame.Start("main-menu");
+            try
+            {
+                TestGame.Play("click OptionsButton", "slider MusicSlider 0");
+                Assert.Equal(0f, MusicManager.Singleton.GlobalVolumeMultiplier);
+                Assert.Equal(0f, MusicManager.Singleton.GetComponents<AudioSource>().First(s => s.isPlaying).volume);
+                Assert.True(TestGame.Find<Image>("MusicMuteImage").enabled);
+                Assert.False(TestGame.Find<Image>("SoundMuteImage").enabled);
+
+                Host.Sounds.Clear();
+                TestGame.Play("slider SoundSlider 0.5");
+                Assert.Equal(0.5f, AudioManager.Singleton.GlobalVolumeMultiplier);
+                Assert.Contains(AudioManager.Singleton.MenuButton.Sound.name, Host.Sounds);
+                TestGame.Play("slider MusicSlider 0.25");
+                Assert.False(TestGame.Find<Image>("MusicMuteImage").enabled);
+
+                TestGame.Play("drag -800");
+                Assert.Equal(0.25f, Saved().MusicVolume);
+                Assert.Equal(0.5f, Saved().SoundVolume);
+            }
+            finally
+            {
+                MusicManager.Singleton.GlobalVolumeMultiplier = 1f;
+                AudioManager.Singleton.GlobalVolumeMultiplier = 1f;
+            }
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void ALanguageButtonChangesEveryShownTextAndIsSaved()
+        {
+            TestGame.Start("main-menu");
+            TestGame.Play("click OptionsButton", "click SpanishButton");
+            DBSLanguage spanish = DBSLanguage.Spanish;
+            Assert.Equal("spanish", Saved()._language);
+            foreach (var text in new[] { "OptionsBannerText", "VolumeText", "LanguageText", "SkinText", "WallpapersText" }.Zip(new[]
+                { DBSString.MainMenuOptionsTitle, DBSString.OptionsVolume, DBSString.OptionsLanguage, DBSString.OptionsSkin, DBSString.OptionsWallpapers }))
+            {
+                Assert.True(Shows("OptionsMenu/" + text.First + ": " + spanish.GetString(text.Second)), text.First);
+            }
+            TestGame.Play("drag 800");
+            Assert.True(Shows("CreditsBannerText: " + spanish.GetString(DBSString.MainMenuCreditsTitle)));
+            TestGame.Play("drag -800", "drag -800");
+            Assert.True(Answers("LegalButton \"" + spanish.GetString(DBSString.MainMenuLegalStuffButton) + "\""));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheBunnySkinNeedsAPerfectPackAndWithThePatronPackTheSkinButtonsSwitchAndAreKept()
+        {
+            TestGame.Start("main-menu");
+            TestGame.Play("click OptionsButton", "click SkinButtonBunny");
+            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.SkinRequirement)));
+            TestGame.Play("click CloseButton");
+            Assert.Equal(Skin.NORMAL, GameState.Singleton.GetSkinState());
+
+            StoreInventory.TestAnswerPaid = true;
+            IAPManager.Singleton.BuyPatronPack(() => { });
+            RestartWithPack(0, 3);
+            OptionsMenuControllerMainMenu options = Object.FindObjectOfType<OptionsMenuControllerMainMenu>();
+            Assert.False(options.SkinPadlock.enabled);
+            Assert.Equal(new[] { false, true, true, true, false, true, true, true }, options.WallpaperPadlocks.Select(p => p.enabled));
+
+            TestGame.Play("key menu", "click SkinButtonBunny");
+            Assert.False(Shows("popup:"));
+            Assert.Equal(Skin.BUNNY, GameState.Singleton.GetSkinState());
+            Assert.Equal(1f, options.SkinSlider.value);
+            Assert.Same(options.SpriteSkinButtonNormalOff, options.SkinButtonNormal.image.sprite);
+            Assert.Equal(Skin.BUNNY, Saved().GetSkinState());
+
+            TestGame.Play("click SkinToggleButton");
+            Assert.Equal(Skin.NORMAL, Saved().GetSkinState());
+            Assert.Same(options.SpriteSkinButtonBunnyOff, options.SkinButtonBunny.image.sprite);
+            TestGame.Play("click SkinToggleButton");
+            Assert.Equal(Skin.BUNNY, Saved().GetSkinState());
+
+            // started again with the bunny skin chosen, it stays on
+            Host.LoadScene("main-menu");
+            TestGame.Game.Settle();
+            options = Object.FindObjectOfType<OptionsMenuControllerMainMenu>();
+            Assert.Equal(Skin.BUNNY, GameState.Singleton.GetSkinState());
+            Assert.Equal(1f, options.SkinSlider.value);
+            Assert.NotSame(options.SpriteSkinButtonBunnyOff, options.SkinButtonBunny.image.sprite);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void ALockedWallpaperShowsItsRequirementAndAnUnlockedOnesContinueOpensItsAddress()
+        {
+            TestGame.Start("main-menu");
+            RestartWithPack(0, 1);
+            TestGame.Play("key menu", "click Wallpaper2Button");
+            Assert.True(Shows("popup: Finish every level of pack 2 to unlock this wallpaper."));
+            TestGame.Play("click CloseButton", "click Wallpaper5Button");
+            Assert.True(Shows("popup: Sweep every bunny in pack 1 to unlock this wallpaper."));
+            Assert.False(Shows("ContinueButton"));
+            TestGame.Play("click CloseButton");
+
+            int opened = Host.OpenedUrls.Count;
+            TestGame.Play("click Wallpaper1Button");
+            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.WallpaperInstructions)));
+            Assert.True(Answers("TextBoxImage/ContinueButton \"Continue\""));
+            Assert.Equal(opened, Host.OpenedUrls.Count);
+            TestGame.Play("click ContinueButton");
+            Assert.Equal(new[] { "http://imgur.com/download/GSVj82H" }, Host.OpenedUrls.Skip(opened));
+            Assert.False(Shows("popup:"));
+            Assert.True(Answers("OptionsMenu/Wallpaper1Button"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheOptionsScrollbarFadesInWhileDraggedAndOutASecondAfterTheLastMove()
+        {
+            TestGame.Start("main-menu");
+            Image background = TestGame.Find<Image>("ScrollbarBackground");
+            Image handle = TestGame.Find<Image>("ScrollbarHandle");
+            Assert.Equal(0f, background.color.a);
+
+            TestGame.Play("click OptionsButton", "slider OptionsScrollbar 0.5");
+            Assert.Equal(1f, background.color.a);
+            Assert.Equal(1f, handle.color.a);
+            Host.Wait(0.4f);
+            TestGame.Play("slider OptionsScrollbar 0.2");
+            Host.Wait(0.3f);
+            Assert.Equal(1f, handle.color.a);
+            TestGame.Play("wait 1");
+            Assert.Equal(0f, background.color.a);
+            Assert.Equal(0f, handle.color.a);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheSkinAndWallpaperUnlockNoticesShowOnceOneAfterTheOther()
+        {
+            TestGame.Start("main-menu");
+            RestartWithPack(0, 3, seenUnlocks: false);
+            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.SkinUnlockNotification)));
+            TestGame.Play("click CloseButton");
+            Assert.True(Shows("popup: New wallpapers unlocked: 2 / Find them in Options."));
+            TestGame.Play("click CloseButton");
+            Assert.False(Shows("popup:"));
+
+            Host.LoadScene("main-menu");
+            TestGame.Game.Settle();
+            Assert.False(Shows("popup:"));
+
+            // a newly finished pack, not swept clean, brings the wallpaper notice alone
+            RestartWithPack(1, 1, seenUnlocks: false);
+            Assert.True(Shows("popup: New wallpapers unlocked: 1 / Find them in Options."));
+            TestGame.AssertNoErrors();
+        }
+    }
+}
