@@ -149,9 +149,10 @@ namespace UnityEngine
             return objects.Where(go => !go.destroyed).SelectMany(go => go.components.OfType<MonoBehaviour>()).ToList();
         }
 
+        /// <summary>As Unity's behaviour lists: one enabled while the pass runs gets the message from the next pass on.</summary>
         private static void SendToStarted(string message)
         {
-            foreach (MonoBehaviour behaviour in Behaviours())
+            foreach (MonoBehaviour behaviour in Behaviours().Where(b => b.started && b.isActiveAndEnabled).ToList())
             {
                 if (behaviour.started && !behaviour.destroyed && behaviour.isActiveAndEnabled)
                 {
