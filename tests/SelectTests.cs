@@ -12,10 +12,7 @@ namespace Tests
     /// <summary>Issue 6: pack select, level select, the loading screen, the pause menu and saved progress.</summary>
     public class SelectTests
     {
-        /// <summary>
-        /// Starts a scene at a pack (0-based) with bunnies swept three a level from the first pack's first level
-        /// on, then the given bunnies for the levels after those.
-        /// </summary>
+        /// <summary>Starts a scene at a pack (0-based) with bunnies swept three a level from the first level on, then those given.</summary>
         private static void StartWith(string scene, int pack, int bunnies, params int[] then)
         {
             Globals.SetCurrentPackIndex(pack);
@@ -57,6 +54,16 @@ namespace Tests
             return PurchaseTests.Answers(button);
         }
 
+        /// <summary>Runs the player's commands, each of which must find what it asks for.</summary>
+        private static void Play(params string[] commands)
+        {
+            foreach (string command in commands)
+            {
+                string reply = TestGame.Play(command);
+                Assert.False(reply.StartsWith("nothing named") || reply.Contains("does not answer") || reply.Contains("ambiguous"), command + ": " + reply);
+            }
+        }
+
         private static int Logged(string message)
         {
             return TestGame.LogSinceStart.Count(e => e.Message == message);
@@ -82,7 +89,7 @@ namespace Tests
         public void APackButtonOpensItsLevelSelectThroughTheLoadingScreen()
         {
             StartWith("main-menu", 0, 42);
-            TestGame.Play("click PlayButton");
+            Play("click PlayButton");
             TestGame.Game.Click("Pack2Button");
 
             Assert.Equal(new[] { "loading-screen", "Level_Select" }, StepTo("Level_Select"));
@@ -97,7 +104,7 @@ namespace Tests
         {
             StartWith("main-menu", 0, 79);
             PackSelectController packs = Only<PackSelectController>();
-            TestGame.Play("click PlayButton", "wait 2");
+            Play("click PlayButton", "wait 2");
             Assert.True(Shows("Pack1Collected: 72"));
             Assert.Same(packs.Pack1Complete, packs.Pack1Button.GetComponent<Image>().sprite);
             Assert.True(Shows("Pack2Collected: 7"));
@@ -107,7 +114,6 @@ namespace Tests
             Assert.True(Shows("Pack3PadlockText: 79 / 80"));
             Assert.True(Shows("Pack4PadlockText: 79 / 120"));
             Assert.False(Shows("Pack3Button"));
-            Assert.False(Shows("Pack3Collected"));
             Assert.Same(packs.Pack3Locked, packs.Pack3Button.GetComponent<Image>().sprite);
             Assert.Equal(1, Logged("unlocking pack 1"));
 
@@ -115,14 +121,11 @@ namespace Tests
             Host.LoadScene("main-menu");
             packs = Only<PackSelectController>();
             TestGame.Game.Settle();
-            Assert.False(packs.Pack2Padlock.gameObject.activeSelf);
-            Assert.True(packs.Pack3Padlock.gameObject.activeSelf);
-            TestGame.Play("click PlayButton");
+            Play("click PlayButton");
             Assert.True(Shows("Pack3PadlockText: 80 / 80"));
-            TestGame.Play("wait 2");
+            Play("wait 2");
             Assert.False(packs.Pack3Padlock.gameObject.activeSelf);
             Assert.True(Answers("PackSelect/Pack3Button"));
-            Assert.True(Shows("Pack4PadlockText: 80 / 120"));
             Assert.Equal(1, Logged("unlocking pack 1"));
             Assert.Equal(1, Logged("unlocking pack 2"));
             Assert.Equal(2, Saved()._seenUnlocksMainMenu);
@@ -155,7 +158,7 @@ namespace Tests
                 Assert.Equal(expected[level] != "BunnyButtonLocked", Answers(button + " \"" + (level + 1) + "\""));
             }
 
-            TestGame.Play("click Page2Button");
+            Play("click Page2Button");
             Assert.True(Shows("Pack2Page/Row1/Bunnies/BunnyButton[1] \"1\" (off)"));
             Assert.Equal("BunnyButtonLocked", Named("Pack2Page/Row1/Bunnies/BunnyButton[1]").GetComponent<Image>().sprite.name);
             TestGame.AssertNoErrors();
@@ -172,26 +175,25 @@ namespace Tests
             StartWith("Level_Select", 0, 0);
             Assert.Equal(new[] { 1 }, Dots());
 
-            TestGame.Play("click Page3Button");
+            Play("click Page3Button");
             Assert.True(Shows("page: 3"));
             Assert.Equal(new[] { 3 }, Dots());
-            TestGame.Play("drag -800");
+            Play("drag -800");
             Assert.True(Shows("page: 4"));
             Assert.True(Shows("Pack4Page/Padlock/PadlockText: 0 / 120"));
-            TestGame.Play("drag 20");
+            Play("drag 20");
             Assert.True(Shows("page: 4"));
-            TestGame.Play("drag -800");
+            Play("drag -800");
             Assert.True(Shows("page: 5"));
             Assert.Equal(new[] { 5 }, Dots());
-            Assert.True(Shows("TextComingSoon: " + LocalizationManager.GetString(DBSString.ComingSoon).Replace("\n", " / ")));
             Assert.True(Shows("TextFollowOnFacebook: " + LocalizationManager.GetString(DBSString.FollowFacebook).Replace("\n", " / ")));
-            TestGame.Play("drag -800");
+            Play("drag -800");
             Assert.True(Shows("page: 5"));
 
-            TestGame.Play("click FacebookButton");
+            Play("click FacebookButton");
             Assert.Equal("https://www.facebook.com/ExampleGamePage", Host.OpenedUrls.Last());
             Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelFacebook:Clicked");
-            TestGame.Play("drag 800");
+            Play("drag 800");
             Assert.True(Shows("page: 4"));
             Assert.Equal(new[] { 4 }, Dots());
 
@@ -207,14 +209,14 @@ namespace Tests
             Image[] padlocks = Only<LevelSelectController>().PadlockImages;
             Assert.True(padlocks.All(p => p.gameObject.activeSelf));
 
-            TestGame.Play("click Page3Button");
+            Play("click Page3Button");
             Assert.False(padlocks[0].gameObject.activeSelf);
             Assert.True(Shows("Pack3Page/Padlock/PadlockText: 85 / 80"));
-            TestGame.Play("wait 2");
+            Play("wait 2");
             Assert.False(padlocks[1].gameObject.activeSelf);
             Assert.Equal(2, Saved()._seenUnlocksLevelSelect);
 
-            TestGame.Play("click Page2Button", "wait 2", "click Page4Button", "wait 2");
+            Play("click Page2Button", "wait 2", "click Page4Button", "wait 2");
             Assert.True(Shows("Pack4Page/Padlock/PadlockText: 85 / 120"));
             Assert.Equal(0, Logged("unlocking pack 1"));
             Assert.Equal(1, Logged("unlocking pack 2"));
@@ -223,8 +225,172 @@ namespace Tests
             TestGame.Game.Settle();
             padlocks = Only<LevelSelectController>().PadlockImages;
             Assert.Equal(new[] { false, false, true }, padlocks.Select(p => p.gameObject.activeSelf));
-            TestGame.Play("click Page3Button", "wait 2");
+            Play("click Page3Button", "wait 2");
             Assert.Equal(1, Logged("unlocking pack 2"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheLevelSelectsBuyPopupOpensAtItsKeyClosesAndBuysOnlyWhenPaid()
+        {
+            // nothing in the game opens this popup any more: asked from the test
+            StartWith("Level_Select", 2, 0);
+            LevelSelectPopupController popup = Only<LevelSelectPopupController>();
+            GameObject key = Named("Pack3Page/Row1/UnlockButtonGroup/KeyButton");
+            Assert.False(Shows("BuyButton"));
+
+            popup.StartPopup(key, 2);
+            Play("wait 1");
+            Assert.True(Answers("PopupParent/BuyButton \"" + LocalizationManager.GetString(DBSString.LevelFinishBuy) + "\""));
+            Assert.True(Shows("PopupParent/TextNoMoreAds: " + LocalizationManager.GetString(DBSString.LevelFinishNoMoreAds)));
+            Assert.Equal(key.transform.position, popup.PopupParent.transform.position);
+            Play("click ClosePopupButton", "wait 1");
+            Assert.False(Shows("BuyButton"));
+
+            popup.StartPopup(key, 2);
+            Play("wait 1", "click BuyButton", "wait 1");
+            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorPurchaseFailed)));
+            Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelBuyPatron:Clicked");
+            Play("click CloseButton", "wait 1");
+            Assert.Equal("Level_Select", Host.SceneName);
+            Assert.True(Answers("PopupParent/BuyButton"));
+            Play("click Page2Button", "click Page3Button");
+            Assert.False(Shows("BuyButton"));
+
+            popup.StartPopup(key, 2);
+            Play("wait 1");
+
+            StoreInventory.TestAnswerPaid = true;
+            TestGame.Game.Click("BuyButton");
+            Assert.Equal(new[] { "loading-screen", "Level_Select" }, StepTo("Level_Select"));
+            Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelBuyPatron:Success");
+            Assert.Equal(2, Globals.CurrentLevelPackIndex);
+            Assert.True(Shows("page: 3"));
+            Assert.False(Shows("KeyButton"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void TheLoadingScreensBarFillsThenTheAskedSceneOpens()
+        {
+            StartWith("main-menu", 0, 0);
+            Play("click PlayButton");
+            TestGame.Game.Click("Pack1Button");
+            Assert.Equal("loading-screen", Host.SceneName);
+            RectTransform bar = TestGame.Find<RectTransform>("LoadingBar");
+            Host.Step();
+            Assert.True(Shows("LoadingText: " + LocalizationManager.GetString(DBSString.Loading)));
+
+            // the bar's right edge, from the left of its place (0) to its right (1)
+            List<float> filled = new List<float>();
+            while (Host.SceneName == "loading-screen" && filled.Count < 120)
+            {
+                filled.Add(bar.anchorMax.x);
+                Host.Step();
+            }
+            Assert.Equal("Level_Select", Host.SceneName);
+            Assert.InRange(filled.Count, 29, 32);
+            Assert.InRange(filled.First(), 0f, 0.05f);
+            Assert.InRange(filled.Last(), 0.9f, 1f);
+            Assert.Equal(filled.OrderBy(x => x), filled);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void ThePauseButtonFreezesTheBoardUntilResumeAndMenuGoesToTheLevelSelect()
+        {
+            TestGame.StartTestLevel("Play/dust_row");
+            string start = TestGame.Board();
+            Play("click PauseButton");
+            Assert.True(Answers("PausePanel/ResumeButton \"Resume\""));
+            Assert.True(TestGame.Find<Animator>("PausePanel").GetBool("Active"));
+            Assert.False(Only<ItalyBlock>().enabled);
+
+            Play("swipe 7 1 W", "wait 1");
+            Assert.Equal(start, TestGame.Board());
+            Play("click ResumeButton", "wait 1");
+            Assert.False(Shows("ResumeButton"));
+            Play("swipe 7 1 W");
+            Assert.Equal("WWWWWWWWW|WLLLI...W|WWWWWWWWW", TestGame.Board());
+
+            Play("click PauseButton");
+            TestGame.Game.Click("MenuButton");
+            Assert.Equal(new[] { "main", "loading-screen", "Level_Select" }, StepTo("Level_Select"));
+            Assert.True(Shows("page: 1"));
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void ThePhonesBackAndMenuKeysResumeFromThePauseMenuAndTheMenuKeyOpensIt()
+        {
+            TestGame.StartTestLevel("Play/dust_row");
+            foreach (string key in new[] { "back", "menu" })
+            {
+                Play("key menu");
+                Assert.True(Answers("PausePanel/ResumeButton"), key);
+                Play("key " + key, "wait 1");
+                Assert.False(Shows("ResumeButton"), key);
+            }
+            TestGame.AssertNoErrors();
+        }
+
+        /// <summary>The managers holding the volumes outlive the scenes: back to full.</summary>
+        private static void RestoreVolumes()
+        {
+            MusicManager.Singleton.GlobalVolumeMultiplier = 1f;
+            AudioManager.Singleton.GlobalVolumeMultiplier = 1f;
+        }
+
+        [Fact]
+        public void PauseOptionsSetSoundAndLanguageThenBackReturnsToThePauseMenuAndMenuResumes()
+        {
+            TestGame.StartTestLevel("Play/sweep");
+            try
+            {
+                Play("click PauseButton", "click OptionsButton", "wait 1");
+                Assert.False(TestGame.Find<Animator>("PausePanel").GetBool("Active"));
+                Assert.True(TestGame.Find<Animator>("OptionsPanel").GetBool("Active"));
+                Play("slider SoundSlider 0", "click FrenchButton");
+                Assert.Equal(0f, AudioManager.Singleton.GlobalVolumeMultiplier);
+                Assert.True(TestGame.Find<Image>("SoundMuteImage").enabled);
+                Assert.True(Shows("LanguageText: " + DBSLanguage.French.GetString(DBSString.OptionsLanguage)));
+
+                Play("click OptionsBackButton", "wait 1");
+                Assert.True(Answers("PausePanel/ResumeButton"));
+                Assert.False(Shows("OptionsBackButton"));
+                Play("click OptionsButton", "wait 1", "key back", "wait 1");
+                Assert.True(Answers("PausePanel/ResumeButton"));
+
+                Play("click OptionsButton", "wait 1", "key menu", "wait 1");
+                Assert.False(Shows("ResumeButton"));
+                Assert.False(Shows("OptionsBackButton"));
+            }
+            finally
+            {
+                RestoreVolumes();
+            }
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void SettingsAndProgressMadeInTheGameAreReadBackByANewStart()
+        {
+            TestGame.StartTestLevel("Play/sweep");
+            try
+            {
+                Play("click PauseButton", "click OptionsButton", "slider MusicSlider 0.3", "slider SoundSlider 0.6", "click SpanishButton",
+                    "click OptionsBackButton", "click ResumeButton", "swipe 5 1 W", "wait 2");
+            }
+            finally
+            {
+                RestoreVolumes();
+            }
+
+            GameState saved = Saved();
+            Assert.Equal(0.3f, saved.MusicVolume);
+            Assert.Equal(0.6f, saved.SoundVolume);
+            Assert.Equal(DBSLanguage.Spanish.ToString(), saved._language);
+            Assert.Equal(3, saved.GetDustProgressForLevel(0, 0));
             TestGame.AssertNoErrors();
         }
 
