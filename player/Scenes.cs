@@ -435,17 +435,24 @@ namespace DustBunnySweep
             return finish;
         }
 
+        /// <summary>A menu panel whose animator shows it while "Active" is set.</summary>
+        private static Image ShowHidePanel(string name, RectTransform root)
+        {
+            Image panel = Build.Image(name, root, 0f, 0f, 800f, 900f);
+            Animate(panel.gameObject, "Hidden", c =>
+            {
+                c.AddBool("Active", true, "Shown");
+                c.AddBool("Active", false, "Hidden");
+            });
+            return panel;
+        }
+
         private static PauseMenuController BuildPauseMenu(LevelNumberText gameLevelNumber)
         {
             RectTransform pauseRoot = PopupRoot("PauseMenu");
             pauseRoot.gameObject.SetActive(false);
             PauseMenuController pause = pauseRoot.gameObject.AddComponent<PauseMenuController>();
-            Image pausePanel = Build.Image("PausePanel", pauseRoot, 0f, 0f, 800f, 900f);
-            Animate(pausePanel.gameObject, "Hidden", c =>
-            {
-                c.AddBool("Active", true, "Shown");
-                c.AddBool("Active", false, "Hidden");
-            });
+            Image pausePanel = ShowHidePanel("PausePanel", pauseRoot);
             Text pauseNumberText = Build.Text("PauseLevelNumber", pausePanel.transform, 0f, 350f);
             pause.PauseLevelNumber = Build.Add<LevelNumberText>(pauseNumberText.gameObject, n => LevelNumberStyle(n));
             pause.GameLevelNumber = gameLevelNumber;
@@ -457,12 +464,7 @@ namespace DustBunnySweep
             RectTransform optionsRoot = PopupRoot("PauseOptionsMenu");
             optionsRoot.gameObject.SetActive(false);
             OptionsMenuControllerPauseMenu options = optionsRoot.gameObject.AddComponent<OptionsMenuControllerPauseMenu>();
-            Image optionsPanel = Build.Image("OptionsPanel", optionsRoot, 0f, 0f, 800f, 900f);
-            Animate(optionsPanel.gameObject, "Hidden", c =>
-            {
-                c.AddBool("Active", true, "Shown");
-                c.AddBool("Active", false, "Hidden");
-            });
+            Image optionsPanel = ShowHidePanel("OptionsPanel", optionsRoot);
             options.PauseController = pause;
             options.musicSlider = Build.Slider("MusicSlider", optionsPanel.transform, 0f, 250f, options.SetMusicVolume);
             options.soundSlider = Build.Slider("SoundSlider", optionsPanel.transform, 0f, 150f, options.SetSoundVolume);
