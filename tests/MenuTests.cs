@@ -11,20 +11,7 @@ namespace Tests
     /// <summary>Issue 6: the main menu, the legal text, the social tab and the options.</summary>
     public class MenuTests
     {
-        private static bool Shows(string line) { return PurchaseTests.Shows(line); }
-
-        private static bool Answers(string button) { return PurchaseTests.Answers(button); }
-
         private static int Page { get { return Object.FindObjectOfType<HorizontalScrollSnap>().CurrentPage; } }
-
-        /// <summary>The settings and progress as saved on the phone.</summary>
-        private static GameState Saved()
-        {
-            using (FileStream file = File.OpenRead(Path.Combine(Application.persistentDataPath, "data.xml")))
-            {
-                return (GameState)new XmlSerializer(typeof(GameState)).Deserialize(file);
-            }
-        }
 
         /// <summary>Sets every level of a pack to that many bunnies and opens the main menu again.</summary>
         private static void RestartWithPack(int pack, int bunnies, bool seenUnlocks = true)
@@ -39,9 +26,7 @@ namespace Tests
                 state._seenUnlockSkin = true;
                 state._seenUnlocksWallpapers = 8;
             }
-            state.Save();
-            Host.LoadScene("main-menu");
-            TestGame.Game.Settle();
+            TestGame.Reload("main-menu");
         }
 
         [Fact]
@@ -49,19 +34,19 @@ namespace Tests
         {
             TestGame.Start("main-menu");
             Assert.Equal(3, Page);
-            Assert.True(Answers("HomePage/Layout/PlayButton"));
+            Assert.True(TestGame.Answers("HomePage/Layout/PlayButton"));
 
             // a fast swipe moves one page however far it goes; a slow nudge falls back to the nearest page
             TestGame.Play("drag 2500");
             Assert.Equal(2, Page);
-            Assert.True(Shows("OptionsPage/OptionsMenu/OptionsBannerText: Options"));
+            Assert.True(TestGame.Shows("OptionsPage/OptionsMenu/OptionsBannerText: Options"));
             TestGame.Play("drag 20");
             Assert.Equal(2, Page);
             Assert.False(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.LookAtCredits));
 
             TestGame.Play("drag 800");
             Assert.Equal(1, Page);
-            Assert.True(Shows("CreditsPage/CreditsBannerText: Credits"));
+            Assert.True(TestGame.Shows("CreditsPage/CreditsBannerText: Credits"));
             Assert.True(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.LookAtCredits));
             Assert.Equal(new[] { true, false, false, false }, Enumerable.Range(1, 4).Select(i => TestGame.Find<Image>("PageCircle" + i).enabled));
 
@@ -80,7 +65,7 @@ namespace Tests
             TestGame.Start("main-menu");
             TestGame.Play("click PlayButton");
             Assert.Equal(4, Page);
-            Assert.True(Answers("PackSelect/Pack1Button"));
+            Assert.True(TestGame.Answers("PackSelect/Pack1Button"));
 
             TestGame.Play("drag 800", "click OptionsButton");
             Assert.Equal(2, Page);
@@ -119,21 +104,21 @@ namespace Tests
         {
             TestGame.Start("main-menu");
             TestGame.Play("click LegalButton");
-            Assert.True(Shows("popup: FBI Anti-Piracy Warning: Unauthorized / copying is punishable"));
+            Assert.True(TestGame.Shows("popup: FBI Anti-Piracy Warning: Unauthorized / copying is punishable"));
             Assert.True(TestGame.Find<Image>("FBIWarningImage").enabled);
-            Assert.True(Answers("TextBoxImage/CloseButton \"Close\""));
-            Assert.False(Answers("Layout/PlayButton"));
-            Assert.False(Answers("SocialTab/SocialButton"));
+            Assert.True(TestGame.Answers("TextBoxImage/CloseButton \"Close\""));
+            Assert.False(TestGame.Answers("Layout/PlayButton"));
+            Assert.False(TestGame.Answers("SocialTab/SocialButton"));
 
             // the phone's keys reach only the text box: back closes it, neither quits nor opens the options
             TestGame.Play("key menu", "key back");
             Assert.False(Host.QuitRequested);
             Assert.Equal(3, Page);
-            Assert.False(Shows("popup:"));
+            Assert.False(TestGame.Shows("popup:"));
 
             TestGame.Play("click LegalButton", "click CloseButton");
-            Assert.False(Shows("popup:"));
-            Assert.True(Answers("Layout/PlayButton"));
+            Assert.False(TestGame.Shows("popup:"));
+            Assert.True(TestGame.Answers("Layout/PlayButton"));
             TestGame.Play("key menu");
             Assert.Equal(2, Page);
             TestGame.AssertNoErrors();
@@ -143,23 +128,23 @@ namespace Tests
         public void TheSocialTabOpensAndClosesItsLinksOpenTheirPagesAndItClosesWhenThePageIsLeft()
         {
             TestGame.Start("main-menu");
-            Assert.False(Shows("FacebookButton"));
+            Assert.False(TestGame.Shows("FacebookButton"));
             TestGame.Play("click SocialButton");
             Assert.True(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.OpenSocial));
-            Assert.True(Answers("SocialTab/FacebookButton"));
-            Assert.True(Answers("SocialTab/TwitterButton"));
-            Assert.True(Answers("SocialTab/SignInSocialButton"));
+            Assert.True(TestGame.Answers("SocialTab/FacebookButton"));
+            Assert.True(TestGame.Answers("SocialTab/TwitterButton"));
+            Assert.True(TestGame.Answers("SocialTab/SignInSocialButton"));
 
             int opened = Host.OpenedUrls.Count;
             TestGame.Play("click FacebookButton", "click TwitterButton");
             Assert.Equal(new[] { "https://www.facebook.com/ExampleGamePage", "https://twitter.com/ExampleGamePage" }, Host.OpenedUrls.Skip(opened));
 
             TestGame.Play("click SocialButton");
-            Assert.False(Shows("FacebookButton"));
+            Assert.False(TestGame.Shows("FacebookButton"));
             TestGame.Play("click SocialButton", "drag 800", "drag -800");
             Assert.Equal(3, Page);
-            Assert.False(Shows("FacebookButton"));
-            Assert.True(Answers("SocialTab/SocialButton"));
+            Assert.False(TestGame.Shows("FacebookButton"));
+            Assert.True(TestGame.Answers("SocialTab/SocialButton"));
             TestGame.AssertNoErrors();
         }
 
@@ -171,13 +156,13 @@ namespace Tests
             Social.RefuseSignIn = true;
             Social.localUser.Authenticate(success => { });
             TestGame.Play("click SignInMenuButton");
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorGameCenterSignInFail)));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorGameCenterSignInFail)));
             TestGame.Play("click CloseButton");
 
             Social.RefuseSignIn = false;
             TestGame.Play("click SocialButton", "click SignInSocialButton");
             Assert.True(Social.localUser.authenticated);
-            Assert.False(Shows("popup:"));
+            Assert.False(TestGame.Shows("popup:"));
             Assert.DoesNotContain(TestGame.LogSinceStart, e => e.Message.StartsWith("Social: achievements UI"));
 
             TestGame.Play("click SignInMenuButton");
@@ -205,8 +190,8 @@ namespace Tests
                 Assert.False(TestGame.Find<Image>("MusicMuteImage").enabled);
 
                 TestGame.Play("drag -800");
-                Assert.Equal(0.25f, Saved().MusicVolume);
-                Assert.Equal(0.5f, Saved().SoundVolume);
+                Assert.Equal(0.25f, TestGame.Saved().MusicVolume);
+                Assert.Equal(0.5f, TestGame.Saved().SoundVolume);
             }
             finally
             {
@@ -222,16 +207,16 @@ namespace Tests
             TestGame.Start("main-menu");
             TestGame.Play("click OptionsButton", "click SpanishButton");
             DBSLanguage spanish = DBSLanguage.Spanish;
-            Assert.Equal("spanish", Saved()._language);
+            Assert.Equal("spanish", TestGame.Saved()._language);
             foreach (var text in new[] { "OptionsBannerText", "VolumeText", "LanguageText", "SkinText", "WallpapersText" }.Zip(new[]
                 { DBSString.MainMenuOptionsTitle, DBSString.OptionsVolume, DBSString.OptionsLanguage, DBSString.OptionsSkin, DBSString.OptionsWallpapers }))
             {
-                Assert.True(Shows("OptionsMenu/" + text.First + ": " + spanish.GetString(text.Second)), text.First);
+                Assert.True(TestGame.Shows("OptionsMenu/" + text.First + ": " + spanish.GetString(text.Second)), text.First);
             }
             TestGame.Play("drag 800");
-            Assert.True(Shows("CreditsBannerText: " + spanish.GetString(DBSString.MainMenuCreditsTitle)));
+            Assert.True(TestGame.Shows("CreditsBannerText: " + spanish.GetString(DBSString.MainMenuCreditsTitle)));
             TestGame.Play("drag -800", "drag -800");
-            Assert.True(Answers("LegalButton \"" + spanish.GetString(DBSString.MainMenuLegalStuffButton) + "\""));
+            Assert.True(TestGame.Answers("LegalButton \"" + spanish.GetString(DBSString.MainMenuLegalStuffButton) + "\""));
             TestGame.AssertNoErrors();
         }
 
@@ -240,7 +225,7 @@ namespace Tests
         {
             TestGame.Start("main-menu");
             TestGame.Play("click OptionsButton", "click SkinButtonBunny");
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.SkinRequirement)));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.SkinRequirement)));
             TestGame.Play("click CloseButton");
             Assert.Equal(Skin.NORMAL, GameState.Singleton.GetSkinState());
 
@@ -252,21 +237,20 @@ namespace Tests
             Assert.Equal(new[] { false, true, true, true, false, true, true, true }, options.WallpaperPadlocks.Select(p => p.enabled));
 
             TestGame.Play("key menu", "click SkinButtonBunny");
-            Assert.False(Shows("popup:"));
+            Assert.False(TestGame.Shows("popup:"));
             Assert.Equal(Skin.BUNNY, GameState.Singleton.GetSkinState());
             Assert.Equal(1f, options.SkinSlider.value);
             Assert.Same(options.SpriteSkinButtonNormalOff, options.SkinButtonNormal.image.sprite);
-            Assert.Equal(Skin.BUNNY, Saved().GetSkinState());
+            Assert.Equal(Skin.BUNNY, TestGame.Saved().GetSkinState());
 
             TestGame.Play("click SkinToggleButton");
-            Assert.Equal(Skin.NORMAL, Saved().GetSkinState());
+            Assert.Equal(Skin.NORMAL, TestGame.Saved().GetSkinState());
             Assert.Same(options.SpriteSkinButtonBunnyOff, options.SkinButtonBunny.image.sprite);
             TestGame.Play("click SkinToggleButton");
-            Assert.Equal(Skin.BUNNY, Saved().GetSkinState());
+            Assert.Equal(Skin.BUNNY, TestGame.Saved().GetSkinState());
 
             // started again with the bunny skin chosen, it stays on
-            Host.LoadScene("main-menu");
-            TestGame.Game.Settle();
+            TestGame.Reload("main-menu");
             options = Object.FindObjectOfType<OptionsMenuControllerMainMenu>();
             Assert.Equal(Skin.BUNNY, GameState.Singleton.GetSkinState());
             Assert.Equal(1f, options.SkinSlider.value);
@@ -280,21 +264,21 @@ namespace Tests
             TestGame.Start("main-menu");
             RestartWithPack(0, 1);
             TestGame.Play("key menu", "click Wallpaper2Button");
-            Assert.True(Shows("popup: Finish every level of pack 2 to unlock this wallpaper."));
+            Assert.True(TestGame.Shows("popup: Finish every level of pack 2 to unlock this wallpaper."));
             TestGame.Play("click CloseButton", "click Wallpaper5Button");
-            Assert.True(Shows("popup: Sweep every bunny in pack 1 to unlock this wallpaper."));
-            Assert.False(Shows("ContinueButton"));
+            Assert.True(TestGame.Shows("popup: Sweep every bunny in pack 1 to unlock this wallpaper."));
+            Assert.False(TestGame.Shows("ContinueButton"));
             TestGame.Play("click CloseButton");
 
             int opened = Host.OpenedUrls.Count;
             TestGame.Play("click Wallpaper1Button");
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.WallpaperInstructions)));
-            Assert.True(Answers("TextBoxImage/ContinueButton \"Continue\""));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.WallpaperInstructions)));
+            Assert.True(TestGame.Answers("TextBoxImage/ContinueButton \"Continue\""));
             Assert.Equal(opened, Host.OpenedUrls.Count);
             TestGame.Play("click ContinueButton");
             Assert.Equal(new[] { "http://imgur.com/download/GSVj82H" }, Host.OpenedUrls.Skip(opened));
-            Assert.False(Shows("popup:"));
-            Assert.True(Answers("OptionsMenu/Wallpaper1Button"));
+            Assert.False(TestGame.Shows("popup:"));
+            Assert.True(TestGame.Answers("OptionsMenu/Wallpaper1Button"));
             TestGame.AssertNoErrors();
         }
 
@@ -324,19 +308,18 @@ namespace Tests
         {
             TestGame.Start("main-menu");
             RestartWithPack(0, 3, seenUnlocks: false);
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.SkinUnlockNotification)));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.SkinUnlockNotification)));
             TestGame.Play("click CloseButton");
-            Assert.True(Shows("popup: New wallpapers unlocked: 2 / Find them in Options."));
+            Assert.True(TestGame.Shows("popup: New wallpapers unlocked: 2 / Find them in Options."));
             TestGame.Play("click CloseButton");
-            Assert.False(Shows("popup:"));
+            Assert.False(TestGame.Shows("popup:"));
 
-            Host.LoadScene("main-menu");
-            TestGame.Game.Settle();
-            Assert.False(Shows("popup:"));
+            TestGame.Reload("main-menu");
+            Assert.False(TestGame.Shows("popup:"));
 
             // a newly finished pack, not swept clean, brings the wallpaper notice alone
             RestartWithPack(1, 1, seenUnlocks: false);
-            Assert.True(Shows("popup: New wallpapers unlocked: 1 / Find them in Options."));
+            Assert.True(TestGame.Shows("popup: New wallpapers unlocked: 1 / Find them in Options."));
             TestGame.AssertNoErrors();
         }
     }

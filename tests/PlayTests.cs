@@ -9,11 +9,6 @@ namespace Tests
     /// <summary>Playing a level from its start to its end, as the player does through the main scene.</summary>
     public class PlayTests
     {
-        private static T Find<T>() where T : Object
-        {
-            return Object.FindObjectOfType<T>();
-        }
-
         private static int SoundsPlayed(string name)
         {
             return Host.Sounds.Count(sound => sound == "AudioManager." + name);
@@ -30,7 +25,7 @@ namespace Tests
             SpriteRenderer[] outside = Object.FindObjectsOfType<SpriteRenderer>().Where(r => r.name == "OutsideWall(Clone)").ToArray();
             Assert.NotEmpty(outside);
             Assert.All(outside, r => Assert.Equal("MonstersThemeOutside", r.sprite.name));
-            Assert.Contains(Find<MusicManager>().GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == "MonstersThemeMusic");
+            Assert.Contains(TestGame.Find<MusicManager>().GetComponents<AudioSource>(), s => s.isPlaying && s.clip.name == "MonstersThemeMusic");
             Text number = TestGame.Find<Text>("LevelNumber");
             Assert.Equal("2 - 1", number.text);
             Assert.Equal(1f, number.color.a);
@@ -64,7 +59,7 @@ namespace Tests
 
             Assert.Equal(2, grid.NumberOfDirtBlocksLeft);
             Assert.Equal(dirtSounds + 2, SoundsPlayed("Dirt1")); // the sweep, then the finish screen's first bunny
-            FinishLevelScreenController finish = Find<FinishLevelScreenController>();
+            FinishLevelScreenController finish = TestGame.Find<FinishLevelScreenController>();
             Assert.Equal(1, finish.DustCollected);
             Assert.Contains("text FinishLevelScreen/WinMessage_12/WinText_12: Good job!", TestGame.Game.Screen.Current());
             Assert.Single(GameAnalytics.Events, e => e.Id == "Levels:01-04:Finish");
@@ -74,7 +69,7 @@ namespace Tests
             Assert.Equal(3, saved.GetDustProgressForLevel(0, 3));
 
             TestGame.Play("swipe 1 1 E");
-            Assert.Equal(new IntVector2(1, 1), Find<ItalyBlock>().CurrentPointTile);
+            Assert.Equal(new IntVector2(1, 1), TestGame.Find<ItalyBlock>().CurrentPointTile);
             TestGame.AssertNoErrors();
         }
 
@@ -167,7 +162,7 @@ namespace Tests
             Assert.Equal("WWWWWWWWW|WRP.....W|WWWWWWWWW", TestGame.Board());
             Assert.True(GameState.Singleton.IsAchievementUnlocked(DBSAchievement.HoleInOne));
             Assert.Contains(Object.FindObjectsOfType<SpriteRenderer>(), r => r.material.name.StartsWith("GridManager.GrayscaleMaterial") && r.material.GetFloat("_EffectAmount") > 0.9f);
-            Assert.Contains(Find<MusicManager>().GetComponents<AudioSource>(), s => s.isPlaying && s.pitch < 0.5f);
+            Assert.Contains(TestGame.Find<MusicManager>().GetComponents<AudioSource>(), s => s.isPlaying && s.pitch < 0.5f);
             Assert.NotEqual(undoScale, undo.localScale);
 
             TestGame.Play("click UndoButton", "wait 1");
@@ -181,15 +176,15 @@ namespace Tests
         {
             TestGame.StartTestLevel("Play/tutorials");
             TestGame.Play("wait 1");
-            Assert.True(Find<DragCursorTutorial>().GetComponent<SpriteRenderer>().enabled);
-            Assert.True(Find<DustPushTutorial>().GetComponent<SpriteRenderer>().enabled);
-            Assert.False(Find<RugDirtTutorial>().GetComponent<Animator>().enabled);
+            Assert.True(TestGame.Find<DragCursorTutorial>().GetComponent<SpriteRenderer>().enabled);
+            Assert.True(TestGame.Find<DustPushTutorial>().GetComponent<SpriteRenderer>().enabled);
+            Assert.False(TestGame.Find<RugDirtTutorial>().GetComponent<Animator>().enabled);
 
             TestGame.Play("swipe 6 2 S", "wait 1");
 
-            Assert.Null(Find<DragCursorTutorial>());
-            Assert.True(Find<DustPushTutorial>().GetComponent<SpriteRenderer>().enabled);
-            Assert.True(Find<RugDirtTutorial>().GetComponent<Animator>().enabled);
+            Assert.Null(TestGame.Find<DragCursorTutorial>());
+            Assert.True(TestGame.Find<DustPushTutorial>().GetComponent<SpriteRenderer>().enabled);
+            Assert.True(TestGame.Find<RugDirtTutorial>().GetComponent<Animator>().enabled);
             TestGame.AssertNoErrors();
         }
 

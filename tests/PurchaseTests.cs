@@ -17,9 +17,7 @@ namespace Tests
         /// </summary>
         private static FinishLevelScreenController BeatPackTwoLevelFour(bool paid = false)
         {
-            Globals.SetCurrentLevelIndex(1, 3);
-            typeof(Globals).GetProperty(nameof(Globals.CurrentLevelPackFolder)).SetValue(null, "Tests/Purchases");
-            TestGame.Start(Globals.Scenes.MainGame);
+            TestGame.StartTestLevel("Purchases/four", 1, 3);
             StoreInventory.TestAnswerPaid = paid;
             TestGame.Play("swipe 5 1 W", "wait 3");
             return Object.FindObjectOfType<FinishLevelScreenController>();
@@ -41,19 +39,7 @@ namespace Tests
             }
             state._seenUnlockSkin = true;
             state._seenUnlocksWallpapers = 2;
-            state.Save();
-            Host.LoadScene(scene);
-            TestGame.Game.Settle();
-        }
-
-        internal static bool Shows(string line)
-        {
-            return TestGame.Game.Screen.Current().Split('\n').Any(l => l.Contains(line));
-        }
-
-        internal static bool Answers(string button)
-        {
-            return TestGame.Game.Screen.Current().Split('\n').Any(l => l.StartsWith("button ") && l.Contains(button) && !l.EndsWith("(off)"));
+            TestGame.Reload(scene);
         }
 
         [Fact]
@@ -67,7 +53,7 @@ namespace Tests
             IAPManager.Singleton.BuyPatronPack(() => calls++);
             TestGame.Play("wait 1");
             Assert.Equal(0, calls);
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorPurchaseFailed)));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorPurchaseFailed)));
             TestGame.Play("click CloseButton");
 
             StoreInventory.TestAnswerPaid = true;
@@ -75,7 +61,7 @@ namespace Tests
             TestGame.Play("wait 1");
             Assert.Equal(1, calls);
             Assert.True(IAPManager.Singleton.DoWeOwnPatronPack());
-            Assert.False(Shows("popup:"));
+            Assert.False(TestGame.Shows("popup:"));
             TestGame.AssertNoErrors();
         }
 
@@ -83,14 +69,14 @@ namespace Tests
         public void FinishScreenAfterTheDemosLastLevelOffersTheKeyWhichOpensThePurchasePopup()
         {
             BeatPackTwoLevelFour();
-            Assert.True(Answers("FinishLevelScreen/KeyButton"));
-            Assert.False(Shows("FinishLevelScreen/PlayButton"));
+            Assert.True(TestGame.Answers("FinishLevelScreen/KeyButton"));
+            Assert.False(TestGame.Shows("FinishLevelScreen/PlayButton"));
 
             TestGame.Play("click KeyButton");
-            Assert.True(Answers("PurchaseButton \"Buy\""));
+            Assert.True(TestGame.Answers("PurchaseButton \"Buy\""));
             TestGame.Play("click PurchaseButton");
 
-            Assert.True(Shows("popup: The purchase failed. Please try again."));
+            Assert.True(TestGame.Shows("popup: The purchase failed. Please try again."));
             Assert.Equal(3, Globals.CurrentLevelIndex);
             Assert.Equal(FinishLevelScreenController.Choice.None, Object.FindObjectOfType<FinishLevelScreenController>().CurrentChoice);
             TestGame.AssertNoErrors();
@@ -103,7 +89,7 @@ namespace Tests
             FinishLevelScreenController finish = BeatPackTwoLevelFour();
             finish.BuyClicked();
             TestGame.Play("wait 1");
-            Assert.True(Shows("popup: The purchase failed. Please try again."));
+            Assert.True(TestGame.Shows("popup: The purchase failed. Please try again."));
             Assert.Equal(FinishLevelScreenController.Choice.None, finish.CurrentChoice);
             TestGame.Play("click CloseButton");
 
@@ -125,12 +111,12 @@ namespace Tests
             Assert.Null(Object.FindObjectOfType<PurchasePopup>());
             Assert.True(Utilities.AndroidButtonsEnabled);
             Assert.Equal(4, Globals.CurrentLevelIndex);
-            Assert.True(Answers("Canvas/PauseButton"));
+            Assert.True(TestGame.Answers("Canvas/PauseButton"));
 
             TestGame.Play("key shift+left", "swipe 5 1 W", "wait 3");
             Assert.Equal(3, Globals.CurrentLevelIndex);
-            Assert.True(Answers("FinishLevelScreen/PlayButton"));
-            Assert.False(Shows("FinishLevelScreen/KeyButton"));
+            Assert.True(TestGame.Answers("FinishLevelScreen/PlayButton"));
+            Assert.False(TestGame.Shows("FinishLevelScreen/KeyButton"));
             TestGame.AssertNoErrors();
         }
 
@@ -147,17 +133,17 @@ namespace Tests
             Assert.Equal(DBSLanguage.French.GetString(DBSString.PurchasePopupLevels), popup.BulletPointLevels.text);
             Assert.Equal(DBSLanguage.French.GetString(DBSString.PurchasePopupBuyButton), popup.BuyButtonText.text);
             Assert.NotEqual(DBSLanguage.English.GetString(DBSString.PurchasePopupLevels), popup.BulletPointLevels.text);
-            Assert.False(Answers("Canvas/PackSelectButton"));
+            Assert.False(TestGame.Answers("Canvas/PackSelectButton"));
             Assert.False(Utilities.AndroidButtonsEnabled);
 
             TestGame.Play("key back");
             Assert.Null(Object.FindObjectOfType<PurchasePopup>());
             Assert.Equal("Level_Select", Host.SceneName);
-            Assert.True(Answers("Canvas/PackSelectButton"));
+            Assert.True(TestGame.Answers("Canvas/PackSelectButton"));
 
             TestGame.Play("click " + PackTwoKey, "click PurchaseCloseButton");
             Assert.Null(Object.FindObjectOfType<PurchasePopup>());
-            Assert.True(Answers(PackTwoKey));
+            Assert.True(TestGame.Answers(PackTwoKey));
             TestGame.Play("key back");
             Assert.Equal("main-menu", Host.SceneName);
             TestGame.AssertNoErrors();
@@ -174,8 +160,8 @@ namespace Tests
 
             Assert.Equal("Level_Select", Host.SceneName);
             Assert.Equal(2, Object.FindObjectOfType<HorizontalScrollSnap>().CurrentPage);
-            Assert.False(Shows("KeyButton"));
-            Assert.True(Answers("Pack2Page/Row2/Bunnies/BunnyButton[1] \"5\""));
+            Assert.False(TestGame.Shows("KeyButton"));
+            Assert.True(TestGame.Answers("Pack2Page/Row2/Bunnies/BunnyButton[1] \"5\""));
             Assert.Contains(TestGame.LogSinceStart, e => e.Message.Contains("purchase of com.examplegame.dustbunnysweep.patronpack succeeded"));
             TestGame.AssertNoErrors();
         }
@@ -187,11 +173,11 @@ namespace Tests
             StartWithDemoBeaten("Level_Select");
 
             // 84 bunnies open the second and third packs, but the demo ends at the second pack's fourth level
-            Assert.True(Answers("Pack2Page/Row1/Bunnies/BunnyButton[4] \"4\""));
-            Assert.True(Shows("Pack2Page/Row2/Bunnies/BunnyButton[1] \"5\" (off)"));
+            Assert.True(TestGame.Answers("Pack2Page/Row1/Bunnies/BunnyButton[4] \"4\""));
+            Assert.True(TestGame.Shows("Pack2Page/Row2/Bunnies/BunnyButton[1] \"5\" (off)"));
             TestGame.Play("click Page3Button");
-            Assert.True(Shows("Pack3Page/Row1/Bunnies/BunnyButton[1] \"1\" (off)"));
-            Assert.True(Answers("Pack3Page/Row1/UnlockButtonGroup/KeyButton"));
+            Assert.True(TestGame.Shows("Pack3Page/Row1/Bunnies/BunnyButton[1] \"1\" (off)"));
+            Assert.True(TestGame.Answers("Pack3Page/Row1/UnlockButtonGroup/KeyButton"));
             TestGame.AssertNoErrors();
         }
 

@@ -198,14 +198,14 @@ namespace Tests
             GenericTextBoxController.PopUpBetaFeedback("Tell us what you think");
             TestGame.Play("wait 1");
 
-            Assert.True(PurchaseTests.Shows("popup: Tell us what you think"));
-            Assert.True(PurchaseTests.Answers("TextBoxImage/FeedbackButton \"Feedback\""));
-            Assert.True(PurchaseTests.Answers("TextBoxImage/CloseButton \"Close\""));
-            Assert.False(PurchaseTests.Shows("PlayButton"));
+            Assert.True(TestGame.Shows("popup: Tell us what you think"));
+            Assert.True(TestGame.Answers("TextBoxImage/FeedbackButton \"Feedback\""));
+            Assert.True(TestGame.Answers("TextBoxImage/CloseButton \"Close\""));
+            Assert.False(TestGame.Shows("PlayButton"));
 
             TestGame.Play("click CloseButton");
-            Assert.False(PurchaseTests.Shows("FeedbackButton"));
-            Assert.True(PurchaseTests.Answers("Layout/PlayButton"));
+            Assert.False(TestGame.Shows("FeedbackButton"));
+            Assert.True(TestGame.Answers("Layout/PlayButton"));
             TestGame.AssertNoErrors();
         }
 

@@ -25,33 +25,13 @@ namespace Tests
             }
             state._seenUnlockSkin = true;
             state._seenUnlocksWallpapers = 2;
-            state.Save();
-            Host.LoadScene(scene);
-            TestGame.Game.Settle();
+            TestGame.Reload(scene);
         }
 
         /// <summary>The object whose path from its root ends with the given path.</summary>
         private static GameObject Named(string path)
         {
             return Host.SceneObjects.Single(go => ScreenPrint.Path(go).EndsWith(path));
-        }
-
-        /// <summary>The settings and progress a new start of the program reads from the save folder.</summary>
-        private static GameState Saved()
-        {
-            GameState saved = new GameState();
-            saved.Load();
-            return saved;
-        }
-
-        private static bool Shows(string line)
-        {
-            return PurchaseTests.Shows(line);
-        }
-
-        private static bool Answers(string button)
-        {
-            return PurchaseTests.Answers(button);
         }
 
         /// <summary>Runs the player's commands, each of which must find what it asks for.</summary>
@@ -94,8 +74,8 @@ namespace Tests
 
             Assert.Equal(new[] { "loading-screen", "Level_Select" }, StepTo("Level_Select"));
             Assert.Equal(1, Globals.CurrentLevelPackIndex);
-            Assert.True(Shows("page: 2"));
-            Assert.True(Answers("Pack2Page/Row1/Bunnies/BunnyButton[1] \"1\""));
+            Assert.True(TestGame.Shows("page: 2"));
+            Assert.True(TestGame.Answers("Pack2Page/Row1/Bunnies/BunnyButton[1] \"1\""));
             TestGame.AssertNoErrors();
         }
 
@@ -103,32 +83,32 @@ namespace Tests
         public void PacksOpenAtFortyBunniesAPackNumberAndTheirPadlockGoesAwayOnce()
         {
             StartWith("main-menu", 0, 79);
-            PackSelectController packs = Only<PackSelectController>();
+            PackSelectController packs = TestGame.Find<PackSelectController>();
             Play("click PlayButton", "wait 2");
-            Assert.True(Shows("Pack1Collected: 72"));
+            Assert.True(TestGame.Shows("Pack1Collected: 72"));
             Assert.Same(packs.Pack1Complete, packs.Pack1Button.GetComponent<Image>().sprite);
-            Assert.True(Shows("Pack2Collected: 7"));
+            Assert.True(TestGame.Shows("Pack2Collected: 7"));
             Assert.Same(packs.Pack2InProgress, packs.Pack2Button.GetComponent<Image>().sprite);
-            Assert.True(Answers("PackSelect/Pack2Button"));
+            Assert.True(TestGame.Answers("PackSelect/Pack2Button"));
             Assert.False(packs.Pack2Padlock.gameObject.activeSelf);
-            Assert.True(Shows("Pack3PadlockText: 79 / 80"));
-            Assert.True(Shows("Pack4PadlockText: 79 / 120"));
-            Assert.False(Shows("Pack3Button"));
+            Assert.True(TestGame.Shows("Pack3PadlockText: 79 / 80"));
+            Assert.True(TestGame.Shows("Pack4PadlockText: 79 / 120"));
+            Assert.False(TestGame.Shows("Pack3Button"));
             Assert.Same(packs.Pack3Locked, packs.Pack3Button.GetComponent<Image>().sprite);
             Assert.Equal(1, Logged("unlocking pack 1"));
 
             GameState.Singleton.SetProgressForLevel(1, 2, 2);
             Host.LoadScene("main-menu");
-            packs = Only<PackSelectController>();
+            packs = TestGame.Find<PackSelectController>();
             TestGame.Game.Settle();
             Play("click PlayButton");
-            Assert.True(Shows("Pack3PadlockText: 80 / 80"));
+            Assert.True(TestGame.Shows("Pack3PadlockText: 80 / 80"));
             Play("wait 2");
             Assert.False(packs.Pack3Padlock.gameObject.activeSelf);
-            Assert.True(Answers("PackSelect/Pack3Button"));
+            Assert.True(TestGame.Answers("PackSelect/Pack3Button"));
             Assert.Equal(1, Logged("unlocking pack 1"));
             Assert.Equal(1, Logged("unlocking pack 2"));
-            Assert.Equal(2, Saved()._seenUnlocksMainMenu);
+            Assert.Equal(2, TestGame.Saved()._seenUnlocksMainMenu);
             TestGame.AssertNoErrors();
         }
 
@@ -155,11 +135,11 @@ namespace Tests
                 string button = string.Format("Pack1Page/Row{0}/Bunnies/BunnyButton[{1}]", level / 4 + 1, level % 4 + 1);
                 Assert.Equal(expected[level], Named(button).GetComponent<Image>().sprite.name);
                 Assert.Equal(expected[level] == "BunnyButtonUnlocked", Named(button + "/UnlockedEffect").activeSelf);
-                Assert.Equal(expected[level] != "BunnyButtonLocked", Answers(button + " \"" + (level + 1) + "\""));
+                Assert.Equal(expected[level] != "BunnyButtonLocked", TestGame.Answers(button + " \"" + (level + 1) + "\""));
             }
 
             Play("click Page2Button");
-            Assert.True(Shows("Pack2Page/Row1/Bunnies/BunnyButton[1] \"1\" (off)"));
+            Assert.True(TestGame.Shows("Pack2Page/Row1/Bunnies/BunnyButton[1] \"1\" (off)"));
             Assert.Equal("BunnyButtonLocked", Named("Pack2Page/Row1/Bunnies/BunnyButton[1]").GetComponent<Image>().sprite.name);
             TestGame.AssertNoErrors();
         }
@@ -176,25 +156,25 @@ namespace Tests
             Assert.Equal(new[] { 1 }, Dots());
 
             Play("click Page3Button");
-            Assert.True(Shows("page: 3"));
+            Assert.True(TestGame.Shows("page: 3"));
             Assert.Equal(new[] { 3 }, Dots());
             Play("drag -800");
-            Assert.True(Shows("page: 4"));
-            Assert.True(Shows("Pack4Page/Padlock/PadlockText: 0 / 120"));
+            Assert.True(TestGame.Shows("page: 4"));
+            Assert.True(TestGame.Shows("Pack4Page/Padlock/PadlockText: 0 / 120"));
             Play("drag 20");
-            Assert.True(Shows("page: 4"));
+            Assert.True(TestGame.Shows("page: 4"));
             Play("drag -800");
-            Assert.True(Shows("page: 5"));
+            Assert.True(TestGame.Shows("page: 5"));
             Assert.Equal(new[] { 5 }, Dots());
-            Assert.True(Shows("TextFollowOnFacebook: " + LocalizationManager.GetString(DBSString.FollowFacebook).Replace("\n", " / ")));
+            Assert.True(TestGame.Shows("TextFollowOnFacebook: " + LocalizationManager.GetString(DBSString.FollowFacebook).Replace("\n", " / ")));
             Play("drag -800");
-            Assert.True(Shows("page: 5"));
+            Assert.True(TestGame.Shows("page: 5"));
 
             Play("click FacebookButton");
             Assert.Equal("https://www.facebook.com/ExampleGamePage", Host.OpenedUrls.Last());
             Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelFacebook:Clicked");
             Play("drag 800");
-            Assert.True(Shows("page: 4"));
+            Assert.True(TestGame.Shows("page: 4"));
             Assert.Equal(new[] { 4 }, Dots());
 
             TestGame.Game.Click("PackSelectButton");
@@ -206,24 +186,23 @@ namespace Tests
         public void APadlockOnTheLevelSelectGoesAwayTheFirstTimeItsOpenedPageIsSeenAndTheOnesBeforeItWithIt()
         {
             StartWith("Level_Select", 0, 85);
-            Image[] padlocks = Only<LevelSelectController>().PadlockImages;
+            Image[] padlocks = TestGame.Find<LevelSelectController>().PadlockImages;
             Assert.True(padlocks.All(p => p.gameObject.activeSelf));
 
             Play("click Page3Button");
             Assert.False(padlocks[0].gameObject.activeSelf);
-            Assert.True(Shows("Pack3Page/Padlock/PadlockText: 85 / 80"));
+            Assert.True(TestGame.Shows("Pack3Page/Padlock/PadlockText: 85 / 80"));
             Play("wait 2");
             Assert.False(padlocks[1].gameObject.activeSelf);
-            Assert.Equal(2, Saved()._seenUnlocksLevelSelect);
+            Assert.Equal(2, TestGame.Saved()._seenUnlocksLevelSelect);
 
             Play("click Page2Button", "wait 2", "click Page4Button", "wait 2");
-            Assert.True(Shows("Pack4Page/Padlock/PadlockText: 85 / 120"));
+            Assert.True(TestGame.Shows("Pack4Page/Padlock/PadlockText: 85 / 120"));
             Assert.Equal(0, Logged("unlocking pack 1"));
             Assert.Equal(1, Logged("unlocking pack 2"));
 
-            Host.LoadScene("Level_Select");
-            TestGame.Game.Settle();
-            padlocks = Only<LevelSelectController>().PadlockImages;
+            TestGame.Reload("Level_Select");
+            padlocks = TestGame.Find<LevelSelectController>().PadlockImages;
             Assert.Equal(new[] { false, false, true }, padlocks.Select(p => p.gameObject.activeSelf));
             Play("click Page3Button", "wait 2");
             Assert.Equal(1, Logged("unlocking pack 2"));
@@ -235,27 +214,27 @@ namespace Tests
         {
             // nothing in the game opens this popup any more: asked from the test
             StartWith("Level_Select", 2, 0);
-            LevelSelectPopupController popup = Only<LevelSelectPopupController>();
+            LevelSelectPopupController popup = TestGame.Find<LevelSelectPopupController>();
             GameObject key = Named("Pack3Page/Row1/UnlockButtonGroup/KeyButton");
-            Assert.False(Shows("BuyButton"));
+            Assert.False(TestGame.Shows("BuyButton"));
 
             popup.StartPopup(key, 2);
             Play("wait 1");
-            Assert.True(Answers("PopupParent/BuyButton \"" + LocalizationManager.GetString(DBSString.LevelFinishBuy) + "\""));
-            Assert.True(Shows("PopupParent/TextNoMoreAds: " + LocalizationManager.GetString(DBSString.LevelFinishNoMoreAds)));
+            Assert.True(TestGame.Answers("PopupParent/BuyButton \"" + LocalizationManager.GetString(DBSString.LevelFinishBuy) + "\""));
+            Assert.True(TestGame.Shows("PopupParent/TextNoMoreAds: " + LocalizationManager.GetString(DBSString.LevelFinishNoMoreAds)));
             Assert.Equal(key.transform.position, popup.PopupParent.transform.position);
             Play("click ClosePopupButton", "wait 1");
-            Assert.False(Shows("BuyButton"));
+            Assert.False(TestGame.Shows("BuyButton"));
 
             popup.StartPopup(key, 2);
             Play("wait 1", "click BuyButton", "wait 1");
-            Assert.True(Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorPurchaseFailed)));
+            Assert.True(TestGame.Shows("popup: " + LocalizationManager.GetString(DBSString.ErrorPurchaseFailed)));
             Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelBuyPatron:Clicked");
             Play("click CloseButton", "wait 1");
             Assert.Equal("Level_Select", Host.SceneName);
-            Assert.True(Answers("PopupParent/BuyButton"));
+            Assert.True(TestGame.Answers("PopupParent/BuyButton"));
             Play("click Page2Button", "click Page3Button");
-            Assert.False(Shows("BuyButton"));
+            Assert.False(TestGame.Shows("BuyButton"));
 
             popup.StartPopup(key, 2);
             Play("wait 1");
@@ -265,8 +244,8 @@ namespace Tests
             Assert.Equal(new[] { "loading-screen", "Level_Select" }, StepTo("Level_Select"));
             Assert.Contains(GameAnalytics.Events, e => e.Id == "Menu:LevSelBuyPatron:Success");
             Assert.Equal(2, Globals.CurrentLevelPackIndex);
-            Assert.True(Shows("page: 3"));
-            Assert.False(Shows("KeyButton"));
+            Assert.True(TestGame.Shows("page: 3"));
+            Assert.False(TestGame.Shows("KeyButton"));
             TestGame.AssertNoErrors();
         }
 
@@ -279,7 +258,7 @@ namespace Tests
             Assert.Equal("loading-screen", Host.SceneName);
             RectTransform bar = TestGame.Find<RectTransform>("LoadingBar");
             Host.Step();
-            Assert.True(Shows("LoadingText: " + LocalizationManager.GetString(DBSString.Loading)));
+            Assert.True(TestGame.Shows("LoadingText: " + LocalizationManager.GetString(DBSString.Loading)));
 
             // the bar's right edge, from the left of its place (0) to its right (1)
             List<float> filled = new List<float>();
@@ -302,21 +281,21 @@ namespace Tests
             TestGame.StartTestLevel("Play/dust_row");
             string start = TestGame.Board();
             Play("click PauseButton");
-            Assert.True(Answers("PausePanel/ResumeButton \"Resume\""));
+            Assert.True(TestGame.Answers("PausePanel/ResumeButton \"Resume\""));
             Assert.True(TestGame.Find<Animator>("PausePanel").GetBool("Active"));
-            Assert.False(Only<ItalyBlock>().enabled);
+            Assert.False(TestGame.Find<ItalyBlock>().enabled);
 
             Play("swipe 7 1 W", "wait 1");
             Assert.Equal(start, TestGame.Board());
             Play("click ResumeButton", "wait 1");
-            Assert.False(Shows("ResumeButton"));
+            Assert.False(TestGame.Shows("ResumeButton"));
             Play("swipe 7 1 W");
             Assert.Equal("WWWWWWWWW|WLLLI...W|WWWWWWWWW", TestGame.Board());
 
             Play("click PauseButton");
             TestGame.Game.Click("MenuButton");
             Assert.Equal(new[] { "main", "loading-screen", "Level_Select" }, StepTo("Level_Select"));
-            Assert.True(Shows("page: 1"));
+            Assert.True(TestGame.Shows("page: 1"));
             TestGame.AssertNoErrors();
         }
 
@@ -327,9 +306,9 @@ namespace Tests
             foreach (string key in new[] { "back", "menu" })
             {
                 Play("key menu");
-                Assert.True(Answers("PausePanel/ResumeButton"), key);
+                Assert.True(TestGame.Answers("PausePanel/ResumeButton"), key);
                 Play("key " + key, "wait 1");
-                Assert.False(Shows("ResumeButton"), key);
+                Assert.False(TestGame.Shows("ResumeButton"), key);
             }
             TestGame.AssertNoErrors();
         }
@@ -353,17 +332,17 @@ namespace Tests
                 Play("slider SoundSlider 0", "click FrenchButton");
                 Assert.Equal(0f, AudioManager.Singleton.GlobalVolumeMultiplier);
                 Assert.True(TestGame.Find<Image>("SoundMuteImage").enabled);
-                Assert.True(Shows("LanguageText: " + DBSLanguage.French.GetString(DBSString.OptionsLanguage)));
+                Assert.True(TestGame.Shows("LanguageText: " + DBSLanguage.French.GetString(DBSString.OptionsLanguage)));
 
                 Play("click OptionsBackButton", "wait 1");
-                Assert.True(Answers("PausePanel/ResumeButton"));
-                Assert.False(Shows("OptionsBackButton"));
+                Assert.True(TestGame.Answers("PausePanel/ResumeButton"));
+                Assert.False(TestGame.Shows("OptionsBackButton"));
                 Play("click OptionsButton", "wait 1", "key back", "wait 1");
-                Assert.True(Answers("PausePanel/ResumeButton"));
+                Assert.True(TestGame.Answers("PausePanel/ResumeButton"));
 
                 Play("click OptionsButton", "wait 1", "key menu", "wait 1");
-                Assert.False(Shows("ResumeButton"));
-                Assert.False(Shows("OptionsBackButton"));
+                Assert.False(TestGame.Shows("ResumeButton"));
+                Assert.False(TestGame.Shows("OptionsBackButton"));
             }
             finally
             {
@@ -386,17 +365,12 @@ namespace Tests
                 RestoreVolumes();
             }
 
-            GameState saved = Saved();
+            GameState saved = TestGame.Saved();
             Assert.Equal(0.3f, saved.MusicVolume);
             Assert.Equal(0.6f, saved.SoundVolume);
             Assert.Equal(DBSLanguage.Spanish.ToString(), saved._language);
             Assert.Equal(3, saved.GetDustProgressForLevel(0, 0));
             TestGame.AssertNoErrors();
-        }
-
-        private static T Only<T>() where T : Object
-        {
-            return UnityEngine.Object.FindObjectOfType<T>();
         }
     }
 }

@@ -37,9 +37,16 @@ namespace Tests
             GameState.Singleton.SetLanguage(DBSLanguage.English);
             GameState.Singleton.Save();
             logMark = Host.Log.Count;
+            Reload(scene);
+            return game;
+        }
+
+        /// <summary>Loads the scene again (after the test has changed the saved state) and lets it settle.</summary>
+        public static void Reload(string scene)
+        {
+            GameState.Singleton.Save();
             Host.LoadScene(scene);
             game.Settle();
-            return game;
         }
 
         /// <summary>Starts a level of a pack (0-based indexes) the way the level select does.</summary>
@@ -96,6 +103,31 @@ namespace Tests
         public static T Find<T>(string name) where T : Component
         {
             return UnityEngine.Object.FindObjectsOfType<T>().First(c => c.name == name);
+        }
+
+        public static T Find<T>() where T : UnityEngine.Object
+        {
+            return UnityEngine.Object.FindObjectOfType<T>();
+        }
+
+        /// <summary>Whether a line of the screen print holds the text.</summary>
+        public static bool Shows(string line)
+        {
+            return game.Screen.Current().Split('\n').Any(l => l.Contains(line));
+        }
+
+        /// <summary>Whether the screen print shows a button whose line holds the text and that answers.</summary>
+        public static bool Answers(string button)
+        {
+            return game.Screen.Current().Split('\n').Any(l => l.StartsWith("button ") && l.Contains(button) && !l.EndsWith("(off)"));
+        }
+
+        /// <summary>The settings and progress a new start of the program reads from the save folder.</summary>
+        public static GameState Saved()
+        {
+            GameState saved = new GameState();
+            saved.Load();
+            return saved;
         }
     }
 }
