@@ -129,46 +129,34 @@ namespace DustBunnySweep
 
         public static Sprite Sprite(string name)
         {
-            Sprite sprite;
-            if (!sprites.TryGetValue(name, out sprite))
-            {
-                sprite = UnityEngine.Sprite.Create(Texture(name), new UnityEngine.Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f));
-                sprites[name] = sprite;
-            }
-            return sprite;
+            return Cached(sprites, name, () => UnityEngine.Sprite.Create(Texture(name), new UnityEngine.Rect(0f, 0f, 1f, 1f), new Vector2(0.5f, 0.5f)));
         }
 
         public static Texture2D Texture(string name)
         {
-            Texture2D texture;
-            if (!textures.TryGetValue(name, out texture))
-            {
-                texture = new Texture2D(1, 1) { name = name };
-                textures[name] = texture;
-            }
-            return texture;
+            return Cached(textures, name, () => new Texture2D(1, 1) { name = name });
         }
 
         public static AudioClip Clip(string name)
         {
-            AudioClip clip;
-            if (!clips.TryGetValue(name, out clip))
-            {
-                clip = AudioClip.Create(name, 44100, 1, 44100, false);
-                clips[name] = clip;
-            }
-            return clip;
+            return Cached(clips, name, () => AudioClip.Create(name, 44100, 1, 44100, false));
         }
 
         public static Material Material(string name)
         {
-            Material material;
-            if (!materials.TryGetValue(name, out material))
+            return Cached(materials, name, () => new Material(Shader.Find("Sprites/Default")) { name = name });
+        }
+
+        /// <summary>One placeholder a name, made the first time it is asked for.</summary>
+        private static T Cached<T>(Dictionary<string, T> cache, string name, System.Func<T> create)
+        {
+            T value;
+            if (!cache.TryGetValue(name, out value))
             {
-                material = new Material(Shader.Find("Sprites/Default")) { name = name };
-                materials[name] = material;
+                value = create();
+                cache[name] = value;
             }
-            return material;
+            return value;
         }
 
         /// <summary>Gives every empty art or sound field of a component a blank placeholder, as the inspector would hold one.</summary>

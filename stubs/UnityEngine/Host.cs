@@ -74,8 +74,14 @@ namespace UnityEngine
             {
                 building = false;
             }
-            List<Component> toWake = pendingAwake.ToList();
-            pendingAwake.Clear();
+            WakePending(component => true);
+        }
+
+        /// <summary>Wakes the pending components (made while building) that `which` picks, in the order they were added.</summary>
+        private static void WakePending(Func<Component, bool> which)
+        {
+            List<Component> toWake = pendingAwake.Where(which).ToList();
+            pendingAwake.RemoveAll(component => which(component));
             foreach (Component component in toWake)
             {
                 if (!component.destroyed && component.gameObject.activeInHierarchy)
@@ -154,7 +160,7 @@ namespace UnityEngine
         {
             foreach (MonoBehaviour behaviour in Behaviours().Where(b => b.started && b.isActiveAndEnabled).ToList())
             {
-                if (behaviour.started && !behaviour.destroyed && behaviour.isActiveAndEnabled)
+                if (!behaviour.destroyed && behaviour.isActiveAndEnabled)
                 {
                     Send(behaviour, message);
                 }
@@ -531,16 +537,7 @@ namespace UnityEngine
             }
             if (!building)
             {
-                List<Component> toWake = pendingAwake.Where(c => c.gameObject.transform.root == clone.transform).ToList();
-                HashSet<Component> woken = new HashSet<Component>(toWake, ReferenceEqualityComparer.Instance);
-                pendingAwake.RemoveAll(woken.Contains);
-                foreach (Component component in toWake)
-                {
-                    if (!component.destroyed && component.gameObject.activeInHierarchy)
-                    {
-                        Wake(component);
-                    }
-                }
+                WakePending(c => c.gameObject.transform.root == clone.transform);
             }
             return originalComponent != null ? map[originalComponent] : clone;
         }
