@@ -171,6 +171,19 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewStartSignsThePlayerInSoOpeningTheSocialTabReportsItsAchievement()
+        {
+            Social.RefuseSignIn = true;
+            Social.localUser.Authenticate(success => { });
+            Social.ReportedAchievements.Clear();
+            TestGame.Start("main-menu");
+            Assert.True(Social.localUser.authenticated);
+            TestGame.Play("click SocialButton");
+            Assert.Equal(100.0, Social.ReportedAchievements[DBSAchievement.OpenSocial.ID]);
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
         public void TheVolumeSlidersSetTheVolumesAtOnceShowMuteAtZeroAndAreSavedWhenTheOptionsAreLeft()
         {
             TestGame.Start("main-menu");

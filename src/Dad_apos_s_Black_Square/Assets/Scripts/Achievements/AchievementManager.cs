@@ -29,6 +29,11 @@ public class AchievementManager : MonoBehaviour
         GameState.Singleton.Load();
     }
 
+    void Start() {
+        if (GameState.Singleton.AuthenticateOnStart)
+            Authenticate();
+    }
+
     public void UnlockAchievement(DBSAchievement achievement) {
         if (GameState.Singleton.IsAchievementUnlocked(achievement)) {
             return;
