@@ -260,43 +260,23 @@ namespace DustBunnySweep
             Host.Step();
         }
 
+        /// <summary>Presses one of the keys a phone has: back (Escape) or menu.</summary>
         public void PressKey(string name)
         {
-            string[] parts = name.ToLowerInvariant().Split('+');
-            KeyCode modifier = KeyCode.None;
-            if (parts.Length == 2)
-            {
-                modifier = parts[0] == "shift" ? KeyCode.LeftShift : parts[0] == "ctrl" ? KeyCode.LeftControl : throw new CommandException("a modifier is shift or ctrl");
-            }
             KeyCode key;
-            switch (parts[parts.Length - 1])
+            switch (name.ToLowerInvariant())
             {
-                case "escape":
                 case "back":
                     key = KeyCode.Escape;
                     break;
                 case "menu":
                     key = KeyCode.Menu;
                     break;
-                case "left":
-                    key = KeyCode.LeftArrow;
-                    break;
-                case "right":
-                    key = KeyCode.RightArrow;
-                    break;
                 default:
-                    throw new CommandException("keys: back (escape), menu, left, right, shift+left, shift+right, ctrl+left, ctrl+right");
-            }
-            if (modifier != KeyCode.None)
-            {
-                Host.HoldKey(modifier, true);
+                    throw new CommandException("keys: back, menu (the keys a phone has)");
             }
             Host.PressKey(key);
             Host.Step();
-            if (modifier != KeyCode.None)
-            {
-                Host.HoldKey(modifier, false);
-            }
         }
 
         /// <summary>Drags the pages of the visible scrolling menu by dx pixels, over a sixth of a second.</summary>

@@ -195,11 +195,14 @@ namespace Tests
             grid.ShowLevelDropdown = true;
             grid.PrintActionTrees = true;
 
-            TestGame.Play("key shift+right");
+            Assert.StartsWith("keys: back, menu", TestGame.Play("key shift+right"));
+            Assert.Equal("1 - 1", TestGame.Find<Text>("LevelNumber").text);
+            PressLevelKey(KeyCode.LeftShift, KeyCode.RightArrow);
             Assert.Equal("1 - 2", TestGame.Find<Text>("LevelNumber").text);
-            TestGame.Play("key ctrl+right");
+            PressLevelKey(KeyCode.LeftControl, KeyCode.RightArrow);
             Assert.Equal("1 - 5", TestGame.Find<Text>("LevelNumber").text);
-            TestGame.Play("key shift+left", "swipe 5 1 N");
+            PressLevelKey(KeyCode.LeftShift, KeyCode.LeftArrow);
+            TestGame.Play("swipe 5 1 N");
             Assert.Contains(Host.Log, e => e.Message.Contains("CollectActions"));
             Assert.Contains(Host.Log, e => e.Message.StartsWith("MOVE [ItalyBlock"));
 
@@ -208,6 +211,16 @@ namespace Tests
             TestGame.Play("point 50 60");
             Assert.Equal("1 - 1", TestGame.Find<Text>("LevelNumber").text);
             TestGame.AssertNoErrors();
+        }
+
+        /// <summary>Feeds one of the editor's level keys (Shift or Ctrl with an arrow) to the engine stand-in's input; the start passes only a phone's keys.</summary>
+        private static void PressLevelKey(KeyCode modifier, KeyCode arrow)
+        {
+            Host.HoldKey(modifier, true);
+            Host.PressKey(arrow);
+            Host.Step();
+            Host.HoldKey(modifier, false);
+            TestGame.Play("wait 0.5");
         }
     }
 }

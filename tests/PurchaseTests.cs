@@ -113,7 +113,9 @@ namespace Tests
             Assert.Equal(4, Globals.CurrentLevelIndex);
             Assert.True(TestGame.Answers("Canvas/PauseButton"));
 
-            TestGame.Play("key shift+left", "swipe 5 1 W", "wait 3");
+            Globals.SetCurrentLevelIndex(1, 3);
+            TestGame.Reload(Globals.Scenes.MainGame);
+            TestGame.Play("swipe 5 1 W", "wait 3");
             Assert.Equal(3, Globals.CurrentLevelIndex);
             Assert.True(TestGame.Answers("FinishLevelScreen/PlayButton"));
             Assert.False(TestGame.Shows("FinishLevelScreen/KeyButton"));
