@@ -6,11 +6,11 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The shipped levels: each pack's levels load and their written solutions beat them.</summary>
+    /// <summary>The shipped levels: each pack's levels open at rest and their solution lines beat them.</summary>
     public class LevelTests
     {
         [Fact]
-        public void EveryShippedLevelIsBeatenByItsSolutionWithAllThreeBunnies()
+        public void EveryShippedLevelOpensWithUndoOffAndIsBeatenByItsSolutionWithAllThreeBunnies()
         {
             List<string> failures = new List<string>();
             for (int pack = 0; pack < Globals.LevelFolders.Length; pack++)
@@ -20,30 +20,26 @@ namespace Tests
                 for (int level = 0; level < order.Length; level++)
                 {
                     string first = File.ReadLines(Path.Combine(folder, order[level] + ".txt")).First();
-                    string[] moves = first.Substring(first.IndexOf(':') + 1).Split(new[] { ' ' }, System.StringSplitOptions.RemoveEmptyEntries);
-                    GridManager grid = TestGame.StartLevel(pack, level);
-                    for (int i = 0; i < moves.Length; i++)
+                    string name = Globals.LevelFolders[pack] + "/" + order[level] + ": ";
+                    TestGame.StartLevel(pack, level);
+                    if (!first.StartsWith("// solution: ") || TestGame.Answers("Canvas/UndoButton"))
                     {
-                        // "tap X Y", "swipe X Y DIR", or a direction the broom is swiped
-                        int words = moves[i] == "tap" ? 3 : moves[i] == "swipe" ? 4 : 0;
-                        TestGame.Play(words > 0 ? string.Join(" ", moves.Skip(i).Take(words)) : "swipe " + Broom(grid) + " " + moves[i]);
-                        i += System.Math.Max(words, 1) - 1;
+                        failures.Add(name + "no solution line, or Undo is on as it opens");
+                        continue;
                     }
-                    TestGame.Play("wait 2");
+                    foreach (string command in first.Substring("// solution: ".Length).Split("; "))
+                    {
+                        TestGame.Play(command);
+                    }
+                    TestGame.Play("wait 3");
                     FinishLevelScreenController finish = Object.FindObjectOfType<FinishLevelScreenController>();
                     if (finish == null || finish.DustCollected != 3 || TestGame.LogSinceStart.Any(e => e.IsError))
                     {
-                        failures.Add(Globals.LevelFolders[pack] + "/" + order[level] + ": " + TestGame.Game.Screen.Current().Replace("\n", " | "));
+                        failures.Add(name + TestGame.Game.Screen.Current().Replace("\n", " | "));
                     }
                 }
             }
             Assert.True(failures.Count == 0, string.Join("\n", failures));
-        }
-
-        private static string Broom(GridManager grid)
-        {
-            ItalyBlock broom = Object.FindObjectsOfType<ItalyBlock>().First(b => b.Alive);
-            return broom.CurrentPointTile.x + " " + broom.CurrentPointTile.y;
         }
     }
 }
