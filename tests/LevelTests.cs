@@ -21,7 +21,7 @@ namespace Tests
                 {
                     string first = File.ReadLines(Path.Combine(folder, order[level] + ".txt")).First();
                     string name = Globals.LevelFolders[pack] + "/" + order[level] + ": ";
-                    TestGame.StartLevel(pack, level);
+                    GridManager grid = TestGame.StartLevel(pack, level);
                     if (!first.StartsWith("// solution: ") || TestGame.Answers("Canvas/UndoButton"))
                     {
                         failures.Add(name + "no solution line, or Undo is on as it opens");
@@ -29,6 +29,12 @@ namespace Tests
                     }
                     foreach (string command in first.Substring("// solution: ".Length).Split("; "))
                     {
+                        // a swipe's finger is on the broom or familiar it moves
+                        string[] words = command.Split(' ');
+                        if (words[0] == "swipe" && !grid.GetBlockListCopyAt(int.Parse(words[1]), int.Parse(words[2])).OfType<MovableBlock>().Any(b => b.Alive && b.CanDrag()))
+                        {
+                            failures.Add(name + "nothing to swipe at '" + command + "'");
+                        }
                         TestGame.Play(command);
                     }
                     TestGame.Play("wait 3");
