@@ -189,6 +189,14 @@ namespace Tests
         }
 
         [Fact]
+        public void TheScreenPrintShowsTheGridRowsThatChangedEvenWhereTwoRowsSwap()
+        {
+            TestGame.StartLevel(2, 21);   // Magnets' Either Or: its tap swaps the top and bottom rows
+            TestGame.Play("swipe 6 3 S");
+            Assert.Equal("  Wmt....RW\n  WmT....RW", TestGame.Play("tap 2 1"));
+        }
+
+        [Fact]
         public void LevelsSwitchFromTheDropdownAndTheArrowKeysAndTicksCanBePrinted()
         {
             GridManager grid = TestGame.StartTestLevel("Play/sweep");
