@@ -25,8 +25,8 @@ namespace DustBunnySweep
         public string Changes()
         {
             List<string> now = Lines();
-            // a grid row ("  ") counts as changed where its place shows another row, as when two rows swap
-            List<string> changed = now.Where((line, i) => !shown.Contains(line) || line.StartsWith("  ") && (i >= shown.Count || shown[i] != line)).ToList();
+            // a grid row ("  ") is changed where its place showed another row (two rows may swap); other lines when new
+            List<string> changed = now.Where((line, i) => line.StartsWith("  ") ? i >= shown.Count || shown[i] != line : !shown.Contains(line)).ToList();
             bool sceneChanged = shown.Count == 0 || shown[0] != now[0];
             List<string> gone = sceneChanged ? new List<string>() : shown.Where(line => !now.Contains(line) && !line.StartsWith("  ")).ToList();
             shown = now;
