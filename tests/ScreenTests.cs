@@ -43,6 +43,24 @@ namespace Tests
         }
 
         [Fact]
+        public void DemoMenuPressHeldForSomeFramesStartsTheGameOnce()
+        {
+            TestGame.Start("demo-menu");
+            Host.Sounds.Clear();
+            Host.SetMouse(new Vector2(960f, 540f), true);
+            Host.Step();
+            Host.Step();
+            Host.Step();
+            Host.SetMouse(new Vector2(960f, 540f), false);
+            Host.Wait(4f);
+
+            Assert.Equal(1, Host.Sounds.Count(s => s == AudioManager.Singleton.MenuButton.Sound.name));
+            Assert.Equal("main", Host.SceneName);
+            Assert.Null(Object.FindObjectOfType<DemoStartGui>());
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
         public void DemoMenuBackOrMenuKeyQuits()
         {
             foreach (string key in new[] { "back", "menu" })
@@ -276,6 +294,23 @@ namespace Tests
             {
                 music.GlobalVolumeMultiplier = 1f;
             }
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void MusicChangedAgainWhileTheLastChangeFadesKeepsTheNewTrackPlaying()
+        {
+            TestGame.Start("main-menu");
+            MusicManager music = MusicManager.Singleton;
+            Host.Wait(1f);
+
+            music.PlayMusic(music.LevelMusic);
+            Host.Wait(0.5f);
+            music.PlayMusic(music.MenuMusic);
+            Host.Wait(1.5f);
+            Assert.True(Source(music.MenuMusic.Sound).isPlaying);
+            Assert.Equal(music.MenuMusic.Volume, Source(music.MenuMusic.Sound).volume, 3);
+            Assert.False(Source(music.LevelMusic.Sound).isPlaying);
             TestGame.AssertNoErrors();
         }
 

@@ -39,6 +39,7 @@ public class MusicManager : MonoBehaviour
     private int otherIndex = 1;
 
     private AudioSource[] audioSources = new AudioSource[2];
+    private int[] fadeCounts = new int[2];
 
     void Awake()
     {
@@ -169,6 +170,8 @@ public class MusicManager : MonoBehaviour
     IEnumerator FadeHelper(SoundAndVolume soundToFade, float totalSeconds, bool ascending, int audioIndexToFade)
     {
         float maxVolume = soundToFade.Volume;
+        //a newer fade on the same source takes over from this one
+        int fadeNumber = ++fadeCounts[audioIndexToFade];
 
         float time = 0;
         while (time < totalSeconds)
@@ -185,6 +188,8 @@ public class MusicManager : MonoBehaviour
 
             audioSources[audioIndexToFade].volume = currentVolume * GlobalVolumeMultiplier;
             yield return null;
+            if (fadeNumber != fadeCounts[audioIndexToFade])
+                yield break;
         }
 
         if (ascending)

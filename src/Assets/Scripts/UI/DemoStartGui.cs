@@ -13,6 +13,7 @@ public class DemoStartGui : MonoBehaviour {
 
 	private Color fadeColor = Color.clear;
 	private GUIStyle backgroundStyle;
+	private bool isStarting = false;
 
 	void Start () {
 		Application.targetFrameRate = 60;
@@ -31,7 +32,8 @@ public class DemoStartGui : MonoBehaviour {
 	}
 
 	void Update() {
-		if(Input.GetMouseButton(0) && fadeColor == Color.clear) {
+		if(Input.GetMouseButton(0) && fadeColor == Color.clear && !isStarting) {
+			isStarting = true;
 			AudioManager.Singleton.PlaySound(AudioManager.Singleton.MenuButton);
 			StartCoroutine(StartGameCoroutine());
 		}
