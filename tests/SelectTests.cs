@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using DustBunnySweep;
 using GameAnalyticsSDK;
@@ -348,6 +349,22 @@ namespace Tests
             {
                 RestoreVolumes();
             }
+            TestGame.AssertNoErrors();
+        }
+
+        [Fact]
+        public void ASaveCutOffWhileItWasWrittenIsReadByANewStartAsNoSave()
+        {
+            TestGame.Start("main-menu");
+            string path = Path.Combine(Application.persistentDataPath, "data.xml");
+            File.WriteAllText(path, File.ReadAllText(path).Substring(0, 200));
+
+            GameState saved = TestGame.Saved();
+            Assert.Equal(1f, saved.MusicVolume);
+            Assert.Equal(0, saved.GetDustProgressForLevel(0, 0));
+            saved.MusicVolume = 0.3f;
+            saved.Save();
+            Assert.Equal(0.3f, TestGame.Saved().MusicVolume);
             TestGame.AssertNoErrors();
         }
 

@@ -81,6 +81,7 @@ public class LevelSelectPopupController : MonoBehaviour
         SetPopupPosition();
 
         packToUnlock = packNumber;
+        isPopupOpen = true;
         StartCoroutine(BuyMenuStartCoroutine());
     }
 
@@ -155,7 +156,6 @@ public class LevelSelectPopupController : MonoBehaviour
         popupRectTransform.localScale = unlockRowMaxScale;
         BuyButton.interactable = true;
         closePopupButtonButton.interactable = true;
-        isPopupOpen = true;
     }
 
     private IEnumerator BuyMenuStopCoroutine(CloseFinishDelegate finishDelegate)

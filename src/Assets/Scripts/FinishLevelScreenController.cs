@@ -195,7 +195,7 @@ public class FinishLevelScreenController : MonoBehaviour
 		WinText_12.enabled = false;
 		WinText_3.enabled = false;
 
-		Background_12.enabled = true;
+		Background_12.enabled = false;
 		Background_3.enabled = false;
 	}
 

@@ -1378,7 +1378,7 @@ public class GridManager : MonoBehaviour
         }
         IEnumerable<Animator> animators = allAnimators.Where(x => x != null && !whitelistAnimatorTags.Contains(x.tag));
 
-        Material defaultSpriteMaterial = spriteRenderers.First().material;
+        Dictionary<SpriteRenderer, Material> defaultSpriteMaterials = spriteRenderers.ToDictionary(x => x, x => x.material);
         foreach (SpriteRenderer spriteRenderer in spriteRenderers)
         {
             if (!spriteRenderer.material.name.Contains("Monster")) {
@@ -1474,7 +1474,8 @@ public class GridManager : MonoBehaviour
         {
             if (spriteRenderer != null)
             {
-                spriteRenderer.material = defaultSpriteMaterial;
+                spriteRenderer.material = defaultSpriteMaterials[spriteRenderer];
+                spriteRenderer.material.SetFloat("_EffectAmount", 0f);
             }
         }
         floorTileMaterial.SetFloat("_EffectAmount", 0f);

@@ -206,7 +206,7 @@ public class ObstacleBlock : Block
     IEnumerator BumpCoroutine()
     {
         float BumpHeight = 0.25f*transform.localScale.y;
-        Vector3 originalPosition = transform.position;
+        Vector3 originalPosition = Grid.TilePositionToWorldPosition(CurrentPointTile);
         Vector3 goalPosition = originalPosition;
         goalPosition.y += BumpHeight;
         float time = 0;

@@ -20,7 +20,7 @@ public class ToggleWallBlock : Block {
 	private bool isObjectOnTop = false;
 
 	private float StartingNormalizedTime {
-		get { return MaxNormalizedTime * toggleGroupPersonalIndex / toggleWallGroup.Count; }
+		get { return MaxNormalizedTime * toggleGroupPersonalIndex / Mathf.Max(1, toggleWallGroup.Count); }
 	}
 
 	public bool IsToggled {

@@ -89,9 +89,10 @@ public class GameState
 
         var path = Path.Combine(Application.persistentDataPath, fileName);
 
-        var stream = new FileStream(path, FileMode.Create);
-        serializer.Serialize(stream, this);
-        stream.Close();
+        using (var stream = new FileStream(path, FileMode.Create))
+        {
+            serializer.Serialize(stream, this);
+        }
     }
 
     public void Load()
@@ -114,10 +115,21 @@ public class GameState
 
         var serializer = new XmlSerializer(typeof(GameState));
 
-        var stream = new FileStream(path, FileMode.Open);
-        var reader = XmlReader.Create(stream, new XmlReaderSettings { XmlResolver = null });
-        var loadedState = serializer.Deserialize(reader) as GameState;
-        stream.Close();
+        GameState loadedState;
+        try
+        {
+            using (var stream = new FileStream(path, FileMode.Open))
+            using (var reader = XmlReader.Create(stream, new XmlReaderSettings { XmlResolver = null }))
+            {
+                loadedState = serializer.Deserialize(reader) as GameState;
+            }
+        }
+        catch (System.InvalidOperationException)
+        {
+            //a save cut off while it was written reads as no save
+            Initialize();
+            return;
+        }
 
         //copy the loaded level stuff
         _levelProgress = loadedState._levelProgress;

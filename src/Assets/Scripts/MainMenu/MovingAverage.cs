@@ -5,6 +5,7 @@ public class MovingAverage
 {
 	float[] queue;
 	int headIndex = 0;
+	int valueCount = 0;
 
 	public MovingAverage(int size)
 	{
@@ -15,10 +16,11 @@ public class MovingAverage
 	{
 		queue[headIndex] = value;
 		headIndex = (headIndex + 1) % queue.Length ;
+		valueCount = Mathf.Min(valueCount + 1, queue.Length);
 	}
 
 	public float GetAverage()
 	{
-		return queue.Average();
+		return queue.Sum() / Mathf.Max(1, valueCount);
 	}
 }

@@ -99,19 +99,22 @@ public class Parser
                                     value = prefabKvp.Value.Value;
                                     if (value.Length != 1)
                                         Debug.LogError(String.Format("Key \"{0}\" must be a single char in [{1}]", key, legend));
-                                    prefabBlockName = value.ToCharArray()[0];
+                                    if (value.Length > 0)
+                                        prefabBlockName = value.ToCharArray()[0];
                                     break;
                                 case BlockSetID:
                                     value = prefabKvp.Value.Value;
                                     if (value.Length != 1)
                                         Debug.LogError(String.Format("Key \"{0}\" must be a single char in [{1}]", key, legend));
-                                    prefabSetId = value.ToCharArray()[0];
+                                    if (value.Length > 0)
+                                        prefabSetId = value.ToCharArray()[0];
                                     break;
                                 case BlockDirection:
                                     value = prefabKvp.Value.Value;
                                     if (value.Length != 1)
                                         Debug.LogError(String.Format("Key \"{0}\" must be a single char in [{1}]", key, legend));
-                                    prefabDirection = value.ToCharArray()[0];
+                                    if (value.Length > 0)
+                                        prefabDirection = value.ToCharArray()[0];
                                     break;
                                 case BlockExtraData:
                                     prefabExtraData = prefabKvp.Value.Value;

@@ -19,8 +19,6 @@ public class MagnetBlock : Block {
     bool isFirstTick;
     bool childrenThisTick;
     bool childrenLastTick;
-    bool grabbedThisFrame;
-    bool grabbedLastFrame;
 
     protected override void Start() {
         base.Start();
@@ -133,6 +131,8 @@ public class MagnetBlock : Block {
     IEnumerator MagnetFieldCoroutine(Direction direction) {
         //setup
         Block magnetizedBlock = null;
+        bool grabbedThisFrame = false;
+        bool grabbedLastFrame;
 
         //Create field
         GameObject magnetField = (GameObject)Object.Instantiate(MagnetFieldPrefab);

@@ -72,7 +72,7 @@ public class DBSLanguage
                 Debug.LogError("couldn't regex match on line=" + l + " in file " + path);
                 continue;
             }
-            stringDictionary.Add(match.Groups[1].Value, match.Groups[2].Value);
+            stringDictionary[match.Groups[1].Value] = match.Groups[2].Value;
         }
         return true;
     }

@@ -90,7 +90,7 @@ public class EndOfLevelScreen : MonoBehaviour
 	{
 		GUI.depth = -2000;
 	
-		Texture2D background = FoundDirt == 1 ? WinScreen1 : FoundDirt == 2 ? WinScreen2 : WinScreen3;
+		Texture2D background = FoundDirt <= 1 ? WinScreen1 : FoundDirt == 2 ? WinScreen2 : WinScreen3;
 		if (boxStyle == null)
 		{
 			boxStyle = new GUIStyle(GUI.skin.box);
