@@ -6,7 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The blocks of the four packs (issue 5), each in a test level of tests/Levels/Blocks played with the
+    /// The blocks of the four packs, each in a test level of tests/Levels/Blocks played with the
     /// player's commands, then the rules they rest on: which of two things moving one block wins, and when
     /// a monster spits without eating.
     /// </summary>

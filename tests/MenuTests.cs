@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6: the main menu, the legal text, the social tab and the options.</summary>
+    /// <summary>The main menu, the legal text, the social tab and the options.</summary>
     public class MenuTests
     {
         private static int Page { get { return Object.FindObjectOfType<HorizontalScrollSnap>().CurrentPage; } }

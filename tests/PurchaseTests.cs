@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 7: the patron pack purchase, the free demo's limit and the gates it keeps.</summary>
+    /// <summary>The patron pack purchase, the free demo's limit and the gates it keeps.</summary>
     public class PurchaseTests
     {
         private const string PackTwoKey = "Pack2Page/Row2/UnlockButtonGroup/KeyButton";

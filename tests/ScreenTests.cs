@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 8: the demo menu, the end screens, the debug overlays, music and the remaining public calls.</summary>
+    /// <summary>The demo menu, the end screens, the debug overlays, music and the remaining public calls.</summary>
     public class ScreenTests
     {
         private static bool Drawn(Texture texture)

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Issue 6: pack select, level select, the loading screen, the pause menu and saved progress.</summary>
+    /// <summary>Pack select, level select, the loading screen, the pause menu and saved progress.</summary>
     public class SelectTests
     {
         /// <summary>Starts a scene at a pack (0-based) with bunnies swept three a level from the first level on, then those given.</summary>

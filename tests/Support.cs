@@ -86,8 +86,7 @@ namespace Tests
         /// <summary>The grid as the screen print shows it, top row first, rows joined by '|'.</summary>
         public static string Board()
         {
-            string screen = game.Screen.Current();
-            return string.Join("|", screen.Split('\n').Where(line => line.StartsWith("  ")).Select(line => line.Trim()));
+            return string.Join("|", game.Screen.Current().Split('\n').Where(line => line.StartsWith("  ")).Select(line => line.Trim()));
         }
 
         public static Game Game { get { return game; } }
