@@ -276,7 +276,7 @@ namespace DustBunnySweep
             top = Build.Image("UnlockableTop", row, 0f, 60f, 1400f, 20f);
 
             RectTransform bunnies = Build.Rect("Bunnies", row, 0f, 0f, 1100f, 140f);
-            for (int b = 0; b < 4; b++)
+            for (int b = 0; b < GameState.LevelsPerRow; b++)
             {
                 Image image = Build.Image("BunnyButton", bunnies, -450f + 300f * b, 0f, 160f, 90f);
                 Build.Add<LevelSelectBunnyButton>(image.gameObject);

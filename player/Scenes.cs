@@ -401,8 +401,8 @@ namespace DustBunnySweep
             RectTransform root = PopupRoot("FinishLevelScreen");
             root.gameObject.SetActive(false);
             FinishLevelScreenController finish = root.gameObject.AddComponent<FinishLevelScreenController>();
-            finish.Background_12 = Build.Image("Background_12", root, 0f, 0f, 1920f, 1080f);
-            finish.Background_3 = Build.Image("Background_3", root, 0f, 0f, 1920f, 1080f);
+            finish.Background_12 = Build.Image("Background_12", root, 0f, 0f, Build.Width, Build.Height);
+            finish.Background_3 = Build.Image("Background_3", root, 0f, 0f, Build.Width, Build.Height);
             finish.BunnyBackground = Build.Image("BunnyBackground", root, 0f, 100f);
             finish.Shine_L = Build.Image("Shine_L", root, -300f, 100f);
             finish.Shine_C = Build.Image("Shine_C", root, 0f, 150f);

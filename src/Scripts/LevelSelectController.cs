@@ -112,7 +112,7 @@ public class LevelSelectController : MonoBehaviour
         unlockableBackgrounds = new List<List<GameObject>>();
         lockedBackgrounds = new List<List<GameObject>>();
         unlockSparkles = new List<List<GameObject>>();
-        allBunnyButtons = new LevelSelectBunnyButton[4, 24];
+        allBunnyButtons = new LevelSelectBunnyButton[GameState.TotalPacks, GameState.LevelsPerPack];
         lastBeatenLevels = new List<int>();
 
         allPacks = new GameObject[][]

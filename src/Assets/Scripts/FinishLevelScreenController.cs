@@ -258,7 +258,7 @@ public class FinishLevelScreenController : MonoBehaviour
 	private void MoveToNextLevel()
 	{
 		if (IsLastLevel) {
-			bool hasMorePacks = Globals.CurrentLevelPackIndex + 1 < 4;
+			bool hasMorePacks = Globals.CurrentLevelPackIndex + 1 < GameState.TotalPacks;
 			if (hasMorePacks) {
 				Globals.SetCurrentPackIndex(Globals.CurrentLevelPackIndex + 1);
 			}

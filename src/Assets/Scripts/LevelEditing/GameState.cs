@@ -349,7 +349,7 @@ public class GameState
 
     public bool IsSkinUnlocked()
     {
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < TotalPacks; i++)
         {
             if (IsLevelPackCompletePerfect(i))
             {

@@ -258,7 +258,7 @@ public class OptionsMenuControllerMainMenu : OptionsMenuController
     {
         string message;
 
-        if (wallpaperIndex < 4)
+        if (wallpaperIndex < GameState.TotalPacks)
         {
             message = LocalizationManager.GetString(DBSString.WallpaperRequirement1);
             message = string.Format(message, wallpaperIndex + 1);

@@ -62,7 +62,7 @@ public class PackSelectController : MonoBehaviour
     {
         bool atLeastOnePackUnlocked = false;
 
-        for (int i = 1; i < 4; i++)
+        for (int i = 1; i < GameState.TotalPacks; i++)
         {
             bool packIsUnlocked = GameState.Singleton.ShouldPackBeUnlocked(i);
             bool haveSeenUnlock = GameState.Singleton.SeenThisUnlockMainMenu(i);
@@ -145,7 +145,7 @@ public class PackSelectController : MonoBehaviour
         if (packIsUnlocked)
         {
             int dustProgress = GameState.Singleton.GetDustProgressForPack(packNumber);
-            bool isThisPackComplete = (dustProgress == 24 * 3);
+            bool isThisPackComplete = (dustProgress == GameState.MaxBunniesPerPack);
 
             image.sprite = isThisPackComplete ? completeSprite : inProgressSprite;
 

@@ -22,7 +22,7 @@ public class DragTutorialShadow : MonoBehaviour {
 	private IEnumerator AnimationCoroutine() {	
 		float totalTime = 0;
 		
-		var speed = 15 / SlownessFactor;
+		var speed = MovableBlock.MaxTilesPerSecond / SlownessFactor;
 		var maxTime = NumberOfTilesToMove / speed;
 		var finalPosition = transform.position + positionDelta;
 		

@@ -5,7 +5,7 @@ using UnityEngine.UI;
 public static class PadlockUtils {
 	public static string GetPadlockString(int packIndex) {
 		GameState.Singleton.Load();
-		int totalDust = 40 * packIndex;
+		int totalDust = GameState.BunniesRequiredForUnlock * packIndex;
 		int currentDust = GameState.Singleton.GetTotalDustProgress();
 		return string.Format("{0} / {1}", currentDust, totalDust);
 	}

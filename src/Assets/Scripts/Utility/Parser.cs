@@ -186,7 +186,7 @@ public class Parser
                     case ('D'):
                         {
                             BlockData dropBlock = new BlockData('W', position, '-', Direction.None, "-", "-");
-                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, "1", "-");
+                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, Globals.DecorationDoorSpecialChar, "-");
                             levelData.dataSet.Add(dropBlock);
                             levelData.dataSet.Add(dropBlockData);
                         }
@@ -194,7 +194,7 @@ public class Parser
                     case ('d'):
                         {
                             BlockData dropBlock = new BlockData('W', position, '-', Direction.None, "-", "-");
-                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, "2", "-");
+                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, Globals.DecorationWindowSpecialChar, "-");
                             levelData.dataSet.Add(dropBlock);
                             levelData.dataSet.Add(dropBlockData);
                         }
