@@ -330,8 +330,7 @@ public class GridManager : MonoBehaviour
         bool canBeUndone = waitingToSnapshot && snapshotStack != null && snapshotStack.Count > 0;
         bool moveCanBeUndone = isDoingMove && isMoveUndoable || canBeUndone;
         bool hasValidUndoableState = !isLevelPaused && snapshotStack != null && snapshotStack.Count > 1;
-        bool canUndo = isLevelFailed || moveCanBeUndone || hasValidUndoableState;
-        return canUndo;
+        return isLevelFailed || moveCanBeUndone || hasValidUndoableState;
     }
 
     public void UndoMove(bool forceUndo)
@@ -978,8 +977,7 @@ public class GridManager : MonoBehaviour
     public Vector2 TilePositionToWorldPosition(int x, int y)
     {
         Vector2 offset = GridBottomLeftWorld + new Vector2(blockWidth / 2, blockHeight / 2);
-        Vector2 worldPosition = offset + new Vector2(x * blockWidth, y * blockHeight);
-        return worldPosition;
+        return offset + new Vector2(x * blockWidth, y * blockHeight);
     }
 
     public IntVector2 WorldPositionToTilePosition(Vector2 worldPosition)
@@ -991,8 +989,7 @@ public class GridManager : MonoBehaviour
     {
 
         Vector2 offset = GridBottomLeftWorld + new Vector2(blockWidth / 2, blockHeight / 2);
-        IntVector2 tilePosition = new IntVector2((int)((x - offset.x - blockWidth / 2) / blockWidth), (int)((y - offset.y - blockHeight / 2) / blockHeight));
-        return tilePosition;
+        return new IntVector2((int)((x - offset.x - blockWidth / 2) / blockWidth), (int)((y - offset.y - blockHeight / 2) / blockHeight));
     }
 
     public void RemoveBlockAt(IntVector2 position, Block block)
@@ -1214,8 +1211,7 @@ public class GridManager : MonoBehaviour
         // e.g. 01-01, 05-02.
         string levelPack = (Globals.CurrentLevelPackIndex + 1).ToString("D2");
         string levelIndex = (selectedLevelIndex + 1).ToString("D2");
-        string name = String.Format("{0}-{1}", levelPack, levelIndex);
-        return name;
+        return String.Format("{0}-{1}", levelPack, levelIndex);
     }
 
     private IEnumerator GoToNextLevel(int dustCollected)
@@ -1307,8 +1303,7 @@ public class GridManager : MonoBehaviour
 
     private bool IsLastLevel()
     {
-        bool isLastLevel = (selectedLevelIndex + 1 >= levelSelectList.Length);
-        return isLastLevel;
+        return selectedLevelIndex + 1 >= levelSelectList.Length;
     }
 
     private bool ShouldOfferPurchase()
@@ -1795,8 +1790,7 @@ public class GridManager : MonoBehaviour
         if (PauseMenu.CurrentChoice == PauseMenuController.Choice.Resume) {
             // Nothing to be done.
         } else if (PauseMenu.CurrentChoice == PauseMenuController.Choice.Restart) {
-             bool isRestartSwitching = false;
-             Reset(isRestartSwitching);
+             Reset(false);
         } else if (PauseMenu.CurrentChoice == PauseMenuController.Choice.Menu) {
             Globals.LoadNextScene("Level_Select");
         }

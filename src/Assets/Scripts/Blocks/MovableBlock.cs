@@ -534,8 +534,7 @@ public abstract class MovableBlock : Block {
 
     bool AtDestination(Vector2 current, Vector2 target)
     {
-        bool ret = Mathf.Approximately(current.x, target.x) && Mathf.Approximately(current.y, target.y);
-        return ret;
+        return Mathf.Approximately(current.x, target.x) && Mathf.Approximately(current.y, target.y);
     }
 
     public override void FallInPit()

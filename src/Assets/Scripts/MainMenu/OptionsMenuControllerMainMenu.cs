@@ -286,7 +286,6 @@ public class OptionsMenuControllerMainMenu : OptionsMenuController
     private void GetWallpaperEvent(int wallpaperIndex)
     {
         string urlBase = "http://imgur.com/download/";
-        string wallpaperID = string.Empty;
 
         GameAnalytics.NewDesignEvent("Menu:OptionsSetWallpaper:" + wallpaperIndex);
 

@@ -58,8 +58,7 @@ public class FadeHelper : MonoBehaviour {
             time += Time.deltaTime;
         }
 
-        var alphaEnd = fadeIn ? 1f : 0f;
-        myImageColor.a = alphaEnd;
+        myImageColor.a = fadeIn ? 1f : 0f;
         myImage.color = myImageColor;
     }
 

@@ -29,8 +29,7 @@ public class LimitedStack<T> {
 
 	public T Peek() {
 		if (items.Count > 0) {
-			T result = items[items.Count-1];
-			return result;
+			return items[items.Count-1];
 		} else {
             UnityEngine.Debug.LogError("We shouldn't be doing this");
 			return default(T);

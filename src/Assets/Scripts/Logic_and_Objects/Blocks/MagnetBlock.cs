@@ -67,8 +67,7 @@ public class MagnetBlock : Block {
             }
         }
         
-        Action action = Action.CreateMagnetUpdateAction(this, 0, childrenActions);
-        return action;
+        return Action.CreateMagnetUpdateAction(this, 0, childrenActions);
     }
 
     protected Block FindMagnetizableBlock(Direction direction) {

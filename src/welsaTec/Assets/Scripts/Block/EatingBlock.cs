@@ -157,7 +157,7 @@ public class EatingBlock : Block
 		}
 
 		List<Block> blocksAtShadow = Grid.GetBlockListCopyAt(destShadowCoord);
-		bool areOtherBlocksAtShadow = blocksAtShadow.Exists(block => block != (Block)destShadow && block.Alive);
+		bool areOtherBlocksAtShadow = blocksAtShadow.Exists(block => block != destShadow && block.Alive);
 		if (areOtherBlocksAtShadow)
 		{
 			AudioPlayer.PlaySound(AudioPlayer.MonsterSpitSound);
@@ -282,8 +282,7 @@ public class EatingBlock : Block
 			return false;
 		}
 
-		bool isEdible = (block.tag == "ItalyBlock" || block.tag == "FamiliarBlock");
-		return isEdible;
+		return block.tag == "ItalyBlock" || block.tag == "FamiliarBlock";
 	}
 
 	public override void DoAction(Action action)
