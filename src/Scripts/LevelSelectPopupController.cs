@@ -20,8 +20,8 @@ public class LevelSelectPopupController : MonoBehaviour
     private Button closePopupButtonButton;
     private GameObject keyButtonToFollow;
 
-    private Vector3 unlockRowMaxScale = new Vector3(1, 1, 1);
-    private Vector3 unlockRowMinScale = new Vector3(0, 0, 1);
+    private Vector3 popupMaxScale = new Vector3(1, 1, 1);
+    private Vector3 popupMinScale = new Vector3(0, 0, 1);
     private float scaleTime = 0.25f;
 
     private int packToUnlock = -1;
@@ -36,7 +36,7 @@ public class LevelSelectPopupController : MonoBehaviour
         {
             Debug.LogError("Can't find rect transform as a component of the level select popup");
         }
-        popupRectTransform.localScale = unlockRowMinScale;
+        popupRectTransform.localScale = popupMinScale;
 
         closePopupButtonButton = ClosePopupButton.GetComponent<Button>();
         ClosePopupButton.SetActive(false);
@@ -148,12 +148,12 @@ public class LevelSelectPopupController : MonoBehaviour
 
         while (time < scaleTime)
         {
-            popupRectTransform.localScale = Vector3.Lerp(unlockRowMinScale, unlockRowMaxScale, time / scaleTime);
+            popupRectTransform.localScale = Vector3.Lerp(popupMinScale, popupMaxScale, time / scaleTime);
             yield return null;
             time += Time.deltaTime;
         }
 
-        popupRectTransform.localScale = unlockRowMaxScale;
+        popupRectTransform.localScale = popupMaxScale;
         BuyButton.interactable = true;
         closePopupButtonButton.interactable = true;
     }
@@ -167,12 +167,12 @@ public class LevelSelectPopupController : MonoBehaviour
 
         while (time < scaleTime)
         {
-            popupRectTransform.localScale = Vector3.Lerp(unlockRowMaxScale, unlockRowMinScale, time / scaleTime);
+            popupRectTransform.localScale = Vector3.Lerp(popupMaxScale, popupMinScale, time / scaleTime);
             yield return null;
             time += Time.deltaTime;
         }
 
-        popupRectTransform.localScale = unlockRowMinScale;
+        popupRectTransform.localScale = popupMinScale;
         BuyButton.interactable = true;
         ClosePopupButton.SetActive(false);
         isPopupOpen = false;

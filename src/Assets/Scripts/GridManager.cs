@@ -182,15 +182,15 @@ public class GridManager : MonoBehaviour
             Parser.GridData gridData = Parser.ParseLevel(currentLevelAsset.text);
 
             analyticsStartTime = DateTime.Now;
-            string gaLevelName = string.Format("Levels:{0}:Start", Utilities.GASafe(currentLevelAsset.name));
-            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(gaLevelName);
+            string startEvent = string.Format("Levels:{0}:Start", Utilities.GASafe(currentLevelAsset.name));
+            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(startEvent);
             GameAnalyticsSDK.GameAnalytics.NewProgressionEvent(
                 GameAnalyticsSDK.GA_Progression.GAProgressionStatus.GAProgressionStatusStart,
                 Utilities.GASafe(LevelFolder),
                 (selectedLevelIndex + 1).ToString());
 
-            string numberedAnalyticsLevelName = string.Format("Levels:{0}:Start", GetAnalyticsLevelName());
-            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(numberedAnalyticsLevelName);
+            string numberedStartEvent = string.Format("Levels:{0}:Start", GetAnalyticsLevelName());
+            GameAnalyticsSDK.GameAnalytics.NewDesignEvent(numberedStartEvent);
 
             Clear(gridData.width, gridData.height);
             ResetState();
@@ -217,7 +217,7 @@ public class GridManager : MonoBehaviour
             }
             outsideWalls.Clear();
 
-            IntVector2 outsideLimit = WorldPositionToTilePosition(-worldWidth / 2, -worldHeight / 2);
+            IntVector2 bottomLimit = WorldPositionToTilePosition(-worldWidth / 2, -worldHeight / 2);
             IntVector2 topLimit = WorldPositionToTilePosition(worldWidth / 2, worldHeight / 2);
             topLimit.x++;
             topLimit.y++;
@@ -231,8 +231,8 @@ public class GridManager : MonoBehaviour
 
             Sprite outsideSprite = theme.OutsideColor;
 
-            for (int i = outsideLimit.x; i <= topLimit.x; ++i) {
-                for (int j = outsideLimit.y; j <= topLimit.y; ++j) {
+            for (int i = bottomLimit.x; i <= topLimit.x; ++i) {
+                for (int j = bottomLimit.y; j <= topLimit.y; ++j) {
                     if (i < 0 || j < 0 || i >= GridWidth || j >= GridHeight) {
                         Vector2 position = TilePositionToWorldPosition(i, j);
                         GameObject wall = Instantiate(FakeBackgroundWallPrefab, position, Quaternion.identity) as GameObject;
@@ -1030,7 +1030,7 @@ public class GridManager : MonoBehaviour
 
     private IEnumerator SwapFamiliarCoroutine(GameObject normalObject, GameObject ghostObject)
     {
-        float initalDelay = 0.2f;
+        float initialDelay = 0.2f;
 
         float fadeOutTime = 0.05f;
         float invisTime = 0.1f;
@@ -1042,7 +1042,7 @@ public class GridManager : MonoBehaviour
         SpriteRenderer ghostSprite = ghostObject.GetComponent<SpriteRenderer>();
         Color tempColor = normalSprite.color;
 
-        yield return new WaitForSeconds(initalDelay);
+        yield return new WaitForSeconds(initialDelay);
 
         time = 0f;
         while (time < fadeOutTime)
@@ -1194,14 +1194,14 @@ public class GridManager : MonoBehaviour
             (selectedLevelIndex + 1).ToString(),
             dustCollected);
 
-        string numberedAnalyticsLeveName = GetAnalyticsLevelName();
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Finish", numberedAnalyticsLeveName));
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Moves", numberedAnalyticsLeveName), snapshotStack.Count);
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Undos", numberedAnalyticsLeveName), analyticsUndoCount);
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Resets", numberedAnalyticsLeveName), analyticsResetCount);
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Deaths", numberedAnalyticsLeveName), analyticsDeathCount);
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:DirtCollected", numberedAnalyticsLeveName), dustCollected);
-        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:TimeSeconds", numberedAnalyticsLeveName), (float)timeSpan.TotalSeconds);
+        string numberedAnalyticsLevelName = GetAnalyticsLevelName();
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Finish", numberedAnalyticsLevelName));
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Moves", numberedAnalyticsLevelName), snapshotStack.Count);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Undos", numberedAnalyticsLevelName), analyticsUndoCount);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Resets", numberedAnalyticsLevelName), analyticsResetCount);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:Deaths", numberedAnalyticsLevelName), analyticsDeathCount);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:DirtCollected", numberedAnalyticsLevelName), dustCollected);
+        GameAnalyticsSDK.GameAnalytics.NewDesignEvent(string.Format("Levels:{0}:TimeSeconds", numberedAnalyticsLevelName), (float)timeSpan.TotalSeconds);
         StartCoroutine(GoToNextLevel(dustCollected));
     }
 

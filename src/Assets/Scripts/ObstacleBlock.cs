@@ -58,18 +58,18 @@ public class ObstacleBlock : Block
 	        IntVector2 temp = CurrentPointTile;
 	        int x = temp.x;
 	        int y = temp.y;
-	        bool right = IsObstacleAt(x, y + 1, true);
-	        bool left = IsObstacleAt(x, y - 1, true);
+	        bool above = IsObstacleAt(x, y + 1, true);
+	        bool below = IsObstacleAt(x, y - 1, true);
 
-	        if (!right && !left) //Single
+	        if (!above && !below) //Single
 	        {
 	            GetComponent<SpriteRenderer>().sprite = obstacleData.GetSingle(IsVertical);
 	        }
-	        else if (!left && right) //Left
+	        else if (!below && above) //Bottom
 	        {
 	            GetComponent<SpriteRenderer>().sprite = obstacleData.GetS(brotherCount);
 	        }
-	        else if (left && !right) //Right
+	        else if (below && !above) //Top
 	        {
 	            GetComponent<SpriteRenderer>().sprite = obstacleData.GetN(brotherCount);
 	        }

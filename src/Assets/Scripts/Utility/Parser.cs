@@ -177,26 +177,26 @@ public class Parser
                         continue;
                     case ('i'):
                         {
-                            BlockData type = new BlockData('I', position, '-', Direction.None, "-", "-");
-                            BlockData initDir = new BlockData('R', position, '-', Direction.None, "-", "-");
-                            levelData.dataSet.Add(type);
-                            levelData.dataSet.Add(initDir);
+                            BlockData broom = new BlockData('I', position, '-', Direction.None, "-", "-");
+                            BlockData rug = new BlockData('R', position, '-', Direction.None, "-", "-");
+                            levelData.dataSet.Add(broom);
+                            levelData.dataSet.Add(rug);
                         }
                         break;
                     case ('D'):
                         {
-                            BlockData dropBlock = new BlockData('W', position, '-', Direction.None, "-", "-");
-                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, Globals.DecorationDoorSpecialChar, "-");
-                            levelData.dataSet.Add(dropBlock);
-                            levelData.dataSet.Add(dropBlockData);
+                            BlockData wall = new BlockData('W', position, '-', Direction.None, "-", "-");
+                            BlockData decoration = new BlockData('/', position, '-', Direction.None, Globals.DecorationDoorSpecialChar, "-");
+                            levelData.dataSet.Add(wall);
+                            levelData.dataSet.Add(decoration);
                         }
                         break;
                     case ('d'):
                         {
-                            BlockData dropBlock = new BlockData('W', position, '-', Direction.None, "-", "-");
-                            BlockData dropBlockData = new BlockData('/', position, '-', Direction.None, Globals.DecorationWindowSpecialChar, "-");
-                            levelData.dataSet.Add(dropBlock);
-                            levelData.dataSet.Add(dropBlockData);
+                            BlockData wall = new BlockData('W', position, '-', Direction.None, "-", "-");
+                            BlockData decoration = new BlockData('/', position, '-', Direction.None, Globals.DecorationWindowSpecialChar, "-");
+                            levelData.dataSet.Add(wall);
+                            levelData.dataSet.Add(decoration);
                         }
                         break;
                     //Block is defined in legend and therefore has attributes

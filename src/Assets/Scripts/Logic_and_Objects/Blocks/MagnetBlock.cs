@@ -60,8 +60,8 @@ public class MagnetBlock : Block {
                 continue;
             }
             Direction pushDir = IsPushing ? dir : dir.OppositeDirection;
-            int pullAmount = IsPushing ? 2 : 1;
-            Action newAction = target.MagnetContract(pushDir, pullAmount);
+            int priority = IsPushing ? 2 : 1;
+            Action newAction = target.MagnetContract(pushDir, priority);
             if (newAction != null) {
                 childrenActions.Add(newAction);
             }
